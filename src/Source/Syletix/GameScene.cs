@@ -26,11 +26,11 @@ namespace Syletix
         private const float FROM_TITLE_OFFSET = 10f;
 
         public SceneType type;
-        public Level level = null;
-        public Logo logo = null;
-        public Stats stats = null;
-        public Menu menu = null;
-        public Cutscene cutscene = null;
+        public Level level;
+        public Logo logo;
+        public Stats stats;
+        public Menu menu;
+        public Cutscene cutscene;
 
         public bool bFinished = false;
         public string sNextFile = string.Empty;
@@ -2748,6 +2748,67 @@ namespace Syletix
             }
 
             this.cutscene.v2CaptionPosition = new Vector2(400f - (this.cutscene.font.MeasureString(this.cutscene.sCaption).X * 0.5f), 597f - this.cutscene.font.MeasureString(this.cutscene.sCaption).Y);
+        }
+
+        private void RetrieveHighScores()
+        {   // pause for a skoach
+            Thread.Sleep(250);
+
+            string sData;
+
+            try
+            {   // figure out what to send
+                sData = string.Empty;
+
+                lock (this)
+                {   sData = "email=" + this.menu.sEmail + "&password=" + this.menu.sPassword + "&score=" + this.menu.fHighScore;
+                }
+
+                // set up the web request
+                WebRequest webrequest;
+                webrequest = WebRequest.Create("http://www.mivivia.example/syletix/scores.php");
+                webrequest.Timeout = 5000;
+                webrequest.ContentType = "application/x-www-form-urlencoded";
+                webrequest.Method = "POST";
+
+                byte[] arrSourceData;
+                arrSourceData = System.Text.Encoding.ASCII.GetBytes(sData);
+                webrequest.ContentLength = arrSourceData.Length;
+                Stream soStreamReturn;
+                soStreamReturn = webrequest.GetRequestStream();
+                soStreamReturn.Write(arrSourceData, 0, arrSourceData.Length);
+                soStreamReturn.Close();
+
+                StreamReader streamreader;
+                streamreader = new StreamReader(webrequest.GetResponse().GetResponseStream());
+
+                // grab all of the content, below the player's own score
+                List<string> txtIn;
+                txtIn = new List<string>();
+                txtIn.Add(this.menu.sThread_YourScore + ": " + this.menu.fHighScore);
+                while (!streamreader.EndOfStream)
+                {   txtIn.Add(streamreader.ReadLine());
+                }
+
+                // make sure execution can happen
+                lock (this)
+                {   this.menu.sOptions = txtIn.ToArray();
+                    this.menu.v2OptionPosition = new Vector2[txtIn.Count];
+                    for (int i = 0; i < txtIn.Count; ++i)
+                    {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+                    }
+                }
+            }
+
+            catch
+            {   // make sure execution can happen
+                lock (this)
+                {   this.menu.sOptions = new string[1];
+                    this.menu.sOptions[0] = this.menu.sThread_LeaderboardUnavailable;
+                }
+            }
+
+            this.menu.webThread.Abort();
         }
 
         private void RetrieveDownloadableLevels()

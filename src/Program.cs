@@ -1,0 +1,10 @@
+namespace Syletix
+{
+    static class Program
+    {
+        static void Main(string[] args)
+        {
+            new Game1().Run();
+        }
+    }
+}
