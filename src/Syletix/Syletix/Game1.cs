@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Input;
 
 using System.Windows.Forms;
 using System.Diagnostics;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 using Syletix.Classes;
 
