@@ -91,7 +91,7 @@ namespace Syletix
             {
                 bCanQuit = true;
             }
-            if (CheckForDRM())
+            if (!CheckForDRM())
             {
                 bCanQuit = false;
                 Exit();
@@ -201,7 +201,9 @@ namespace Syletix
             {
                 for (int i = 0; i < pNames.Length; i++)
                 {
-                    if (pNames[i].ProcessName == "PuzzleBox") { bCanRun = false; }
+                    // a process may end while the list is read: under Mono its name is then unreadable
+                    try { if (pNames[i].ProcessName == "PuzzleBox") { bCanRun = false; } }
+                    catch (InvalidOperationException) { }
                 }
             }
 
