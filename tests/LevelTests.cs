@@ -1,0 +1,192 @@
+using System.Threading;
+using Syletix.Classes;
+using Xunit;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+
+namespace Syletix.Tests
+{
+    public class LevelTests
+    {
+        // Plays the level's route to its door, then waits for the stats screen to take input.
+        private static void Finish(GameDriver d, int iLevel, string sRoute)
+        {
+            d.ToLevel(iLevel);
+            d.Route(sRoute);
+            Assert.True(d.Scene.level.bLevelSuccess);
+            d.WaitFor(() => d.Scene.type == SceneType.STATS && d.Scene.stats.state == StatState.END_WAIT, 300);
+        }
+
+        [Fact]
+        public void LevelOneStartsWithTheIntroWhoseCaptionsLeadIntoLevelZero()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToMainMenu();
+                d.SelectInMenu(0);
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene.type == SceneType.CUTSCENE, 120);
+                Assert.Equal(0, d.Scene.cutscene.iCutscene);
+
+                // the video plays in real time; its first caption comes after a second
+                Thread.Sleep(1100);
+                d.Frames(3);
+                Assert.True(d.Scene.cutscene.bCaption);
+                Assert.Equal(d.Packet.LocalizedText.TalkinBout[112], d.Scene.cutscene.sCaption);
+
+                // the cutscene takes Space once it has faded in
+                d.Hold(Keys.Space);
+                d.WaitFor(() => d.Scene.type == SceneType.LEVEL, 200);
+                d.Release(Keys.Space);
+                d.Frames(2);
+                Map map = d.Scene.level.cube.map;
+                Assert.Equal(0u, d.Scene.level.iLevel);
+                Assert.Equal(57.6f, d.Scene.level.player.v2Position.X, 2);
+                Assert.InRange(d.Scene.level.player.v2Position.Y, 344.25f, 345f);
+                Assert.Equal(0, map.iDoorQuad);
+                Assert.Equal(326.4f, map.v2DoorPosition.X, 2);
+                Assert.Equal(306f, map.v2DoorPosition.Y, 2);
+                Assert.True(map.bHint);
+                Assert.Equal(d.Packet.LocalizedText.TalkinBout[61], map.sHint);
+            }
+        }
+
+        [Fact]
+        public void TheRouteOfLevelTwoFinishesItAndTheStatsShowTurnsAndTime()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                Finish(d, 1, ".:30 Q:2 .:100 R:60 N:3");
+                Assert.Equal(1f, d.Packet.Stats.fTurns);
+                Assert.InRange(d.Packet.Stats.fTime, 3f, 4f);
+                Assert.Equal("Turns: 1", d.Scene.stats.sTitle[1]);
+                Assert.Equal("Time: " + System.Math.Round(d.Packet.Stats.fTime), d.Scene.stats.sTitle[0]);
+                Assert.Equal(new[] { "Next", "Replay", "Quit" }, d.Scene.stats.sOption);
+            }
+        }
+
+        [Fact]
+        public void EscapePausesAndRestartReloadsWhileQuitReturnsToTheMenu()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToLevel(0);
+                d.Frames(30);
+                d.Press(Keys.Escape);
+                Assert.True(d.Scene.level.bPaused);
+                d.Frames(60);
+                d.Press(Keys.Enter);
+                Assert.False(d.Scene.level.bPaused);
+                Assert.True(d.Scene.level.dPauseTime >= 1000);
+
+                d.Route("R:50");
+                GameScene played = d.Scene;
+                d.Press(Keys.Escape);
+                d.Press(Keys.Down);
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene != played && d.Scene.type == SceneType.LEVEL, 120);
+                d.Frames(2);
+                Assert.Equal(0u, d.Scene.level.iLevel);
+                Assert.Equal(57.6f, d.Scene.level.player.v2Position.X, 3);
+
+                d.Press(Keys.Escape);
+                d.Press(Keys.Down);
+                d.Press(Keys.Down);
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene.type == SceneType.MENU, 120);
+            }
+        }
+
+        [Fact]
+        public void NextStartsTheNextLevelWhichTheLevelSelectThenShowsUnlockedWithTheRecords()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                Finish(d, 0, "R:100 R+U:40 R:20 N:3");
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene.type == SceneType.LEVEL, 120);
+                Assert.Equal(1u, d.Scene.level.iLevel);
+                Assert.Equal(2u, d.Packet.GameData.data.iLevelsUnlocked);
+
+                d.Frames(10);
+                d.Press(Keys.Escape);
+                d.Press(Keys.Down);
+                d.Press(Keys.Down);
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene.type == SceneType.MENU && d.Scene.menu.state == MenuState.IDLE, 300);
+                d.SelectInMenu(0);
+                Assert.Equal("Best Turns: 0", d.Scene.menu.sScoreColumnTwo[0]);
+                Assert.Equal("Best Time: " + System.Math.Round((double)d.Packet.GameData.data.fBestTime[0], 2), d.Scene.menu.sScoreColumnThree[0]);
+                Assert.Equal("Best Turns: ?", d.Scene.menu.sScoreColumnTwo[1]);
+                Assert.Equal("<LOCKED>", d.Scene.menu.sScoreColumnTwo[2]);
+            }
+        }
+
+        [Fact]
+        public void FinishingTheLastLevelPlaysTheConclusionThenTheMenu()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                Finish(d, 35, "L:8 L+U:50 L:40 .:80 R:42 R+U:45 .:10 N:3");
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene.type == SceneType.CUTSCENE, 120);
+                Assert.Equal(1, d.Scene.cutscene.iCutscene);
+
+                d.Hold(Keys.Escape);
+                d.WaitFor(() => d.Scene.type == SceneType.MENU, 200);
+                d.Release(Keys.Escape);
+            }
+        }
+
+        [Fact]
+        public void SpikesKillAndTheLevelRestartsThreeSecondsLater()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToLevel(6);
+                GameScene played = d.Scene;
+                d.Hold(Keys.Right);
+                d.WaitFor(() => played.level.player.bDead, 120);
+                d.Release(Keys.Right);
+                d.Frames(150);
+                Assert.Same(played, d.Scene);
+                d.WaitFor(() => d.Scene != played && d.Scene.type == SceneType.LEVEL, 120);
+                Assert.Equal(6u, d.Scene.level.iLevel);
+            }
+        }
+
+        [Fact]
+        public void ASpiderKillsAndTheLevelRestarts()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToLevel(8);
+                GameScene played = d.Scene;
+                d.WaitFor(() => played.level.player.bDead, 600);
+                d.WaitFor(() => d.Scene != played && d.Scene.type == SceneType.LEVEL, 300);
+                Assert.False(d.Scene.level.player.bDead);
+            }
+        }
+
+        [Fact]
+        public void TheLockedDoorOpensOnlyWithTheKey()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToLevel(3);
+                d.Route("R:250 N:3");
+                Assert.False(d.Scene.level.player.bHasKey);
+                Assert.False(d.Scene.level.bLevelFinished);
+                Assert.True(d.Scene.level.cube.map.bDoorHasLock);
+                Assert.True(d.Scene.level.cube.map.fLockRotationPercentage > 0.5f);
+
+                d.Press(Keys.Escape);
+                d.Press(Keys.Down);
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene.type == SceneType.LEVEL && !d.Scene.level.bLevelFinished && d.Scene.level.player.fAlpha > 0.5f, 120);
+                d.Route("L:60 R:250 N:3");
+                Assert.True(d.Scene.level.player.bHasKey);
+                Assert.True(d.Scene.level.bLevelSuccess);
+            }
+        }
+    }
+}
