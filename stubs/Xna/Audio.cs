@@ -40,15 +40,14 @@ namespace Microsoft.Xna.Framework.Audio
     {
         public SoundBank(AudioEngine audioEngine, string filename) { File.OpenRead(filename).Dispose(); }
 
-        public Cue GetCue(string name) { return new Cue(name); }
+        public Cue GetCue(string name) { return new Cue(); }
     }
 
     public class Cue
     {
-        internal readonly string sName;
         internal bool bPlaying;
 
-        internal Cue(string name) { sName = name; }
+        internal Cue() { }
 
         public bool IsStopped { get; private set; }
 

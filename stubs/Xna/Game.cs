@@ -12,14 +12,12 @@ namespace Microsoft.Xna.Framework
 
     public class GameTime
     {
-        internal GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
+        internal GameTime(TimeSpan totalGameTime)
         {
             TotalGameTime = totalGameTime;
-            ElapsedGameTime = elapsedGameTime;
         }
 
         public TimeSpan TotalGameTime { get; private set; }
-        public TimeSpan ElapsedGameTime { get; private set; }
     }
 
     public class GameWindow
@@ -61,7 +59,7 @@ namespace Microsoft.Xna.Framework
         }
 
         public GameWindow Window { get; private set; }
-        public ContentManager Content { get; set; }
+        public ContentManager Content { get; private set; }
         public bool IsMouseVisible { get; set; }
         public GraphicsDevice GraphicsDevice { get { return graphicsDeviceManager.GraphicsDevice; } }
 
@@ -103,7 +101,7 @@ namespace Microsoft.Xna.Framework
             try
             {
                 tsTotal += tsStep;
-                GameTime gameTime = new GameTime(tsTotal, tsStep);
+                GameTime gameTime = new GameTime(tsTotal);
                 Update(gameTime);
                 if (!form.IsDisposed)
                 {

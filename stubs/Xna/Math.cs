@@ -5,7 +5,6 @@ namespace Microsoft.Xna.Framework
 {
     public static class MathHelper
     {
-        public const float Pi = (float)Math.PI;
         public const float PiOver2 = (float)(Math.PI / 2.0);
         public const float PiOver4 = (float)(Math.PI / 4.0);
 
@@ -39,9 +38,6 @@ namespace Microsoft.Xna.Framework
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
         public static Vector2 operator *(Vector2 a, float f) { return new Vector2(a.X * f, a.Y * f); }
-        public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.X * b.X, a.Y * b.Y); }
-
-        public override string ToString() { return "{X:" + X + " Y:" + Y + "}"; }
     }
 
     public struct Vector3
