@@ -188,5 +188,35 @@ namespace Syletix.Tests
                 Assert.True(d.Scene.level.bLevelSuccess);
             }
         }
+    
+
+        [Fact]
+        public void RustyGearsRefuseTurns()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToLevel(11);
+                d.Route(".:30 Q:2 .:30 E:2 .:30");
+                Assert.True(d.Packet.bTurningDisabled);
+                Assert.Equal(0u, d.Scene.level.iTurns);
+                Assert.Equal(0f, d.Scene.level.cube.map.fRotation[0]);
+            }
+        }
+
+        [Fact]
+        public void TheDoorWaitsForTheClassmateToComeAlong()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToLevel(9);
+                // jump over Chauncey instead of picking him up, then on to the door in the next room
+                d.Route(".:20 R:50 R+U:50 R:120 R:60");
+                Assert.False(d.Scene.level.classmate.bStuckWithStupid);
+                Assert.Equal(1, d.Scene.level.player.iQuad);
+                Assert.InRange(d.Scene.level.player.v2Position.X, 172.8f, 249.6f);
+                d.Route("N:3 .:3");
+                Assert.False(d.Scene.level.bLevelFinished);
+            }
+        }
     }
 }
