@@ -118,6 +118,12 @@ namespace Syletix.Tests
                 Assert.Equal("Best Time: " + System.Math.Round((double)d.Packet.GameData.data.fBestTime[0], 2), d.Scene.menu.sScoreColumnThree[0]);
                 Assert.Equal("Best Turns: ?", d.Scene.menu.sScoreColumnTwo[1]);
                 Assert.Equal("<LOCKED>", d.Scene.menu.sScoreColumnTwo[2]);
+
+                // Enter on an unlocked level past the first starts it, with no intro
+                d.Press(Keys.Down);
+                d.Press(Keys.Enter);
+                d.WaitFor(() => d.Scene.type == SceneType.LEVEL, 120);
+                Assert.Equal(1u, d.Scene.level.iLevel);
             }
         }
 
