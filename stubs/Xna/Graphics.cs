@@ -88,7 +88,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public class GraphicsDevice
     {
         private readonly Control control;
-        internal readonly Bitmap backBuffer;
+        private readonly Bitmap backBuffer;
         private readonly System.Drawing.Graphics graphics;
         private RenderTarget2D renderTarget;
 
