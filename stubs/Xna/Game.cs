@@ -44,14 +44,14 @@ namespace Microsoft.Xna.Framework
 
         public Game()
         {
-            form = new GameForm();
+            form = new Form();
             form.ClientSize = new System.Drawing.Size(800, 600);
             form.FormBorderStyle = FormBorderStyle.FixedSingle;
             form.MaximizeBox = false;
             form.StartPosition = FormStartPosition.CenterScreen;
-            form.KeyPreview = true;
-            form.KeyDown += delegate(object sender, KeyEventArgs e) { Keyboard.SetKey(e.KeyCode, true); };
-            form.KeyUp += delegate(object sender, KeyEventArgs e) { Keyboard.SetKey(e.KeyCode, false); };
+            KeyFilter keyFilter = new KeyFilter();
+            Application.AddMessageFilter(keyFilter);
+            form.Disposed += delegate { Application.RemoveMessageFilter(keyFilter); };
             form.Deactivate += delegate { Keyboard.ReleaseAll(); };
 
             Window = new GameWindow(form);
@@ -115,10 +115,16 @@ namespace Microsoft.Xna.Framework
             }
         }
 
-        private class GameForm : Form
+        // XNA polls the keyboard: the keys go down and up in every window of the program, a message box's too.
+        private class KeyFilter : IMessageFilter
         {
-            // The arrow keys are the game's, not focus moves.
-            protected override bool IsInputKey(System.Windows.Forms.Keys keyData) { return true; }
+            private const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101;
+
+            public bool PreFilterMessage(ref Message m)
+            {
+                if (m.Msg == WM_KEYDOWN || m.Msg == WM_KEYUP) Keyboard.SetKey((System.Windows.Forms.Keys)(int)m.WParam, m.Msg == WM_KEYDOWN);
+                return false;
+            }
         }
     }
 

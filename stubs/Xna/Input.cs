@@ -1,4 +1,4 @@
-// Stand-in for Microsoft XNA Framework 3.1: input. The keyboard is the keys held down in the game window;
+// Stand-in for Microsoft XNA Framework 3.1: input. The keyboard is the keys held down in the program's windows;
 // the game pad is one that is not connected.
 using System.Collections.Generic;
 
