@@ -118,10 +118,10 @@ namespace Syletix.Tests
             }
         }
 
-        // Answers the next message box with the button given, and keeps what it asked.
-        public DialogWatcher Answer(DialogResult answer)
+        // Answers the next message box with the button given, after letting go of the keys given in it, and keeps what it asked.
+        public DialogWatcher Answer(DialogResult answer, params System.Windows.Forms.Keys[] keysLetGo)
         {
-            return new DialogWatcher(form, answer);
+            return new DialogWatcher(form, answer, keysLetGo);
         }
 
         public void Dispose()
@@ -136,7 +136,7 @@ namespace Syletix.Tests
         private readonly Timer timer = new Timer();
         public readonly List<string> captions = new List<string>();
 
-        public DialogWatcher(Form gameForm, DialogResult answer)
+        public DialogWatcher(Form gameForm, DialogResult answer, System.Windows.Forms.Keys[] keysLetGo)
         {
             timer.Interval = 50;
             timer.Tick += delegate
@@ -146,6 +146,12 @@ namespace Syletix.Tests
                     if (f != gameForm && f.Visible && f.Modal)
                     {
                         captions.Add(f.Text);
+                        // a key-up addressed to the message box, through the filters that the message loop runs it through
+                        foreach (System.Windows.Forms.Keys key in keysLetGo)
+                        {
+                            Message keyUp = Message.Create(f.Handle, 0x101, (IntPtr)(int)key, IntPtr.Zero);
+                            Application.FilterMessage(ref keyUp);
+                        }
                         f.DialogResult = answer;
                         break;
                     }

@@ -57,11 +57,10 @@ namespace Syletix.Tests
             using (GameDriver d = new GameDriver())
             {
                 d.ToMainMenu();
-                using (DialogWatcher no = d.Answer(DialogResult.No))
+                // Ctrl and Q are let go while the question is up
+                using (DialogWatcher no = d.Answer(DialogResult.No, System.Windows.Forms.Keys.ControlKey, System.Windows.Forms.Keys.Q))
                 {
                     d.Hold(Keys.LeftControl, Keys.Q);
-                    d.Frames(1);
-                    d.Release(Keys.LeftControl, Keys.Q);
                     d.Frames(5);
                     Assert.Equal(new[] { d.Packet.LocalizedText.TalkinBout[1] }, no.captions);
                     Assert.False(d.form.IsDisposed);
