@@ -132,7 +132,8 @@ namespace Syletix.Tests
         {
             using (GameDriver d = new GameDriver())
             {
-                Finish(d, 35, "L:8 L+U:50 L:40 .:80 R:42 R+U:45 .:10 N:3");
+                // the jump over the spikes begins in the middle of the tile before them
+                Finish(d, 35, "L:20 L+U:50 L:28 .:80 R:42 R+U:45 .:10 N:3");
                 d.Press(Keys.Enter);
                 d.WaitFor(() => d.Scene.type == SceneType.CUTSCENE, 120);
                 Assert.Equal(1, d.Scene.cutscene.iCutscene);
@@ -150,9 +151,12 @@ namespace Syletix.Tests
             {
                 d.ToLevel(6);
                 GameScene played = d.Scene;
-                d.Hold(Keys.Right);
+                // a jump begun where the tile before the spikes starts clears them
+                d.Route("R:49 R+U:44");
+                Assert.False(played.level.player.bDead);
+                d.Hold(Keys.Left);
                 d.WaitFor(() => played.level.player.bDead, 120);
-                d.Release(Keys.Right);
+                d.Release(Keys.Left);
                 d.Frames(150);
                 Assert.Same(played, d.Scene);
                 d.WaitFor(() => d.Scene != played && d.Scene.type == SceneType.LEVEL, 120);
