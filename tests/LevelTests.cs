@@ -201,6 +201,19 @@ namespace Syletix.Tests
     
 
         [Fact]
+        public void AKeyHeldTurnsTheRoomOnceUntilItIsLetGo()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                d.ToLevel(1);
+                d.Route(".:30 Q:90");
+                Assert.Equal(1u, d.Scene.level.iTurns);
+                d.Route(".:30 Q:2 .:60");
+                Assert.Equal(2u, d.Scene.level.iTurns);
+            }
+        }
+
+        [Fact]
         public void RustyGearsRefuseTurns()
         {
             using (GameDriver d = new GameDriver())

@@ -497,8 +497,8 @@ namespace Syletix.Classes
             }
 
             // Finally check controller or keyboard state to rearm controller triggers
-            if (packet.GamePad.Triggers.Right < 0.1f) bRightTriggerArmed = false;
-            if (packet.GamePad.Triggers.Left < 0.1f) bLeftTriggerArmed = false;
+            if (packet.GamePad.Triggers.Right < 0.1f && keyboardState.IsKeyUp(Keys.E)) bRightTriggerArmed = false;
+            if (packet.GamePad.Triggers.Left < 0.1f && keyboardState.IsKeyUp(Keys.Q)) bLeftTriggerArmed = false;
         }
 
         // Update the powers of ten map positions from the actual position
