@@ -1,3 +1,4 @@
+using System.IO;
 using System.Threading;
 using Syletix.Classes;
 using Xunit;
@@ -210,6 +211,65 @@ namespace Syletix.Tests
                 Assert.Equal(1u, d.Scene.level.iTurns);
                 d.Route(".:30 Q:2 .:60");
                 Assert.Equal(2u, d.Scene.level.iTurns);
+            }
+        }
+
+        // A level past the story's 36, read from the save folder as Map reads one: a corridor along row 0
+        // of the front room runs off both sides; the left room has a shaft at column 4 down to its floor;
+        // the top room is open above the right room's column 2 and the left room's column 7, and the
+        // bottom room closed below the left room's column 4.
+        private static void ToSideRoomsLevel(GameDriver d)
+        {
+            d.ToMainMenu();
+            File.WriteAllText(GameDriver.SaveFolder + "/level_36.xml", "<Level><Cube Par=\"0\" Time=\"60\"/>"
+                + Face("Front", "0000000000", "1111111111") + Face("Right", "0000000000", "1111111111")
+                + Face("Back", "0000000000", "1111111111") + Face("Left", "0000000000", "1111011111")
+                + Face("Top", "0000000000", "0000000000", "0000000101", "0000000000")
+                + Face("Bottom", "0000000000", "0000000000", "0000000000", "0000000000", "0000000000", "1000000000")
+                + "<SpawnPoint X=\"281.6\" Y=\"51\"/><Door Face=\"2\" X=\"281.6\" Y=\"51\" Rotation=\"0\"/></Level>");
+            d.ToLevel(36);
+        }
+
+        // A face's element: the rows given from Row0, the last of them repeated down to Row9.
+        private static string Face(string sName, params string[] rows)
+        {
+            string sFace = "<" + sName + " Image=\"room\"";
+            for (int i = 0; i < 10; i++) sFace += " Row" + i + "=\"" + rows[System.Math.Min(i, rows.Length - 1)] + "\"";
+            return sFace + "/>";
+        }
+
+        [Fact]
+        public void FromTheSideRoomsThePlayerClimbsIntoTheTopRoomAndStandsOnTheBottomOne()
+        {
+            // the right room, column 2: up into the top room
+            using (GameDriver d = new GameDriver())
+            {
+                ToSideRoomsLevel(d);
+                d.Route("R:140");
+                Assert.Equal(1, d.Scene.level.player.iQuad);
+                d.Hold(Keys.Up);
+                Assert.True(d.Until(() => d.Scene.level.cube.map.iOriginalID[1] == 4, 40));
+            }
+
+            // the left room, column 7: up into the top room
+            using (GameDriver d = new GameDriver())
+            {
+                ToSideRoomsLevel(d);
+                d.Route("L:160");
+                Assert.Equal(3, d.Scene.level.player.iQuad);
+                d.Hold(Keys.Up);
+                Assert.True(d.Until(() => d.Scene.level.cube.map.iOriginalID[3] == 4, 40));
+            }
+
+            // the left room, column 4: down the shaft onto the bottom room, and a jump from there
+            using (GameDriver d = new GameDriver())
+            {
+                ToSideRoomsLevel(d);
+                d.Route("L:220 .:120");
+                Assert.Equal(3, d.Scene.level.player.iQuad);
+                Assert.Equal(382.5f, d.Scene.level.player.v2Position.Y);
+                d.Hold(Keys.Up);
+                Assert.True(d.Until(() => d.Scene.level.player.v2Position.Y < 370f, 30));
             }
         }
 

@@ -663,7 +663,7 @@ namespace Syletix.Classes
                 }
                 else if (iQuad == 3)
                 {
-                    uNextBelow = packet.Scene.level.cube.map.iMap[5, iX, iY - (SceneVariables.ROWS - 1)];
+                    uNextBelow = packet.Scene.level.cube.map.iMap[5, SceneVariables.ROWS - 1 - iX, iY - (SceneVariables.ROWS - 1)];
                 }
             }
 
@@ -826,7 +826,7 @@ namespace Syletix.Classes
                         }
                         else if (iQuad == 3)
                         {
-                            uChecker = packet.Scene.level.cube.map.iMap[5, iX, iY - (SceneVariables.ROWS - 1)];
+                            uChecker = packet.Scene.level.cube.map.iMap[5, SceneVariables.ROWS - 1 - iX, iY - (SceneVariables.ROWS - 1)];
                         }
                         if (uChecker == 1 || uChecker == 2 || uChecker == 4)
                         {
@@ -1184,7 +1184,7 @@ namespace Syletix.Classes
                         break;
                     }
                 }
-                if (packet.Scene.level.cube.map.iMap[4, iX, iTemp] == 0)
+                if (packet.Scene.level.cube.map.iMap[4, iTemp, SceneVariables.ROWS-1] == 0)
                 {
                     bFalling = true;
                 }
@@ -1216,7 +1216,7 @@ namespace Syletix.Classes
                         break;
                     }
                 }
-                if (packet.Scene.level.cube.map.iMap[4, iTemp, SceneVariables.ROWS-1] == 0)
+                if (packet.Scene.level.cube.map.iMap[4, iX, 0] == 0)
                 {
                     bFalling = true;
                 }
