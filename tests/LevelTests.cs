@@ -241,24 +241,18 @@ namespace Syletix.Tests
         [Fact]
         public void FromTheSideRoomsThePlayerClimbsIntoTheTopRoomAndStandsOnTheBottomOne()
         {
-            // the right room, column 2: up into the top room
-            using (GameDriver d = new GameDriver())
+            // the right room's column 2 and the left room's column 7: up into the top room
+            foreach (string sRoute in new[] { "R:140", "L:160" })
             {
-                ToSideRoomsLevel(d);
-                d.Route("R:140");
-                Assert.Equal(1, d.Scene.level.player.iQuad);
-                d.Hold(Keys.Up);
-                Assert.True(d.Until(() => d.Scene.level.cube.map.iOriginalID[1] == 4, 40));
-            }
-
-            // the left room, column 7: up into the top room
-            using (GameDriver d = new GameDriver())
-            {
-                ToSideRoomsLevel(d);
-                d.Route("L:160");
-                Assert.Equal(3, d.Scene.level.player.iQuad);
-                d.Hold(Keys.Up);
-                Assert.True(d.Until(() => d.Scene.level.cube.map.iOriginalID[3] == 4, 40));
+                using (GameDriver d = new GameDriver())
+                {
+                    ToSideRoomsLevel(d);
+                    d.Route(sRoute);
+                    int iQuad = d.Scene.level.player.iQuad;
+                    Assert.Equal(sRoute[0] == 'R' ? 1 : 3, iQuad);
+                    d.Hold(Keys.Up);
+                    Assert.True(d.Until(() => d.Scene.level.cube.map.iOriginalID[iQuad] == 4, 40));
+                }
             }
 
             // the left room, column 4: down the shaft onto the bottom room, and a jump from there
