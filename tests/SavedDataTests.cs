@@ -17,6 +17,7 @@ namespace Syletix.Tests
                 d.Press(Keys.Left, 40);
                 Assert.Equal("Music Volume: 80%", d.Scene.menu.sOptions[0]);
                 d.Press(Keys.Down);
+                d.Press(Keys.Left, 40);
                 d.Press(Keys.Down);
                 d.Press(Keys.Left);
                 Assert.Equal("Hints: Off", d.Scene.menu.sOptions[2]);
@@ -34,6 +35,7 @@ namespace Syletix.Tests
             using (GameDriver d = new GameDriver(false))
             {
                 d.ToMainMenu();
+                Assert.Equal(0.8f, d.Packet.Audio.SoundCategory.fVolume, 3);
                 d.SelectInMenu(1);
                 Assert.Equal("Music Volume: 80%", d.Scene.menu.sOptions[0]);
                 Assert.Equal("Hints: Off", d.Scene.menu.sOptions[2]);

@@ -183,6 +183,7 @@ namespace Syletix
             // the logo screens
             packet.GameData = new GameDataManager();
             packet.GameData.LoadData(ref packet);
+            packet.Audio.UpdateVolume(ref packet);
 
             this.logo.bFirstUpdate = true;
 
