@@ -1,5 +1,7 @@
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using Microsoft.Xna.Framework.Audio;
 using Syletix.Classes;
 using Xunit;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
@@ -277,6 +279,25 @@ namespace Syletix.Tests
                 Assert.True(d.Packet.bTurningDisabled);
                 Assert.Equal(0u, d.Scene.level.iTurns);
                 Assert.Equal(0f, d.Scene.level.cube.map.fRotation[0]);
+            }
+        }
+
+        [Fact]
+        public void SusansPiggybackLineCutsOffHerLastOne()
+        {
+            using (GameDriver d = new GameDriver())
+            {
+                // she says "Ouch!" as she lands, and, carried, has her first piggyback line 7.5 s later
+                d.ToLevel(10);
+                d.Route("R:60 .:300");
+                Assert.True(d.Scene.level.classmate.bStuckWithStupid);
+                FieldInfo voice = typeof(GameAudioEngine).GetField("classmate", BindingFlags.NonPublic | BindingFlags.Instance);
+                Cue ouch = (Cue)voice.GetValue(d.Packet.Audio);
+                Assert.True(ouch.bPlaying);
+
+                d.Frames(150);
+                Assert.NotSame(ouch, voice.GetValue(d.Packet.Audio));
+                Assert.False(ouch.bPlaying);
             }
         }
 

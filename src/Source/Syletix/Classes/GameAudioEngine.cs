@@ -150,7 +150,7 @@ namespace Syletix
             }
 
             // Play a classmate voice
-            if (iGC >= (int)GameCue.MALE_TAUNT_0 && iGC <= (int)GameCue.FEMALE_THANKS_0)
+            if (iGC >= (int)GameCue.MALE_TAUNT_0 && iGC <= (int)GameCue.FEMALE_PIGGYBACK_4)
             {
                 // Stop any previous classmate voice
                 if (classmate != null)
