@@ -1593,7 +1593,7 @@ namespace Syletix
                     {   this.menu.sScoreColumnTwo[i] = packet.LocalizedText.TalkinBout[18] + ": ?";
                     }
  
-                    if (packet.GameData.data.fLeastTurns[i] != null)
+                    if (packet.GameData.data.fBestTime[i] != null)
                     {   this.menu.sScoreColumnThree[i] = packet.LocalizedText.TalkinBout[19] + ": " + System.Math.Round((double)packet.GameData.data.fBestTime[i], (2));
                     }
 
