@@ -1207,15 +1207,6 @@ namespace Syletix.Classes
             }
             else if (iQuad == 3)
             {
-                int iTemp = -1;
-                for (int i = 0; i < SceneVariables.ROWS; i++)
-                {
-                    if (iX == i)
-                    {
-                        iTemp = SceneVariables.ROWS - 1 - i;
-                        break;
-                    }
-                }
                 if (packet.Scene.level.cube.map.iMap[4, iX, 0] == 0)
                 {
                     bFalling = true;
