@@ -62,7 +62,7 @@ namespace Syletix
                     {
                         packet.GameData.data.bFullscreen = false;
                         UpdatePresentationMode();
-                        DialogResult dr = MessageBox.Show(packet.LocalizedText.TalkinBout[4], packet.LocalizedText.TalkinBout[1], MessageBoxButtons.YesNo);
+                        DialogResult dr = MessageBox.Show(packet.LocalizedText.Strings[(int)GameString.MISC_ARE_YOU_SURE], packet.LocalizedText.Strings[(int)GameString.MISC_GAME_TITLE], MessageBoxButtons.YesNo);
                         if (dr == DialogResult.Yes)
                         {
                             Exit();
@@ -75,7 +75,7 @@ namespace Syletix
                     }
                     else
                     {
-                        DialogResult dr = MessageBox.Show(packet.LocalizedText.TalkinBout[4], packet.LocalizedText.TalkinBout[1], MessageBoxButtons.YesNo);
+                        DialogResult dr = MessageBox.Show(packet.LocalizedText.Strings[(int)GameString.MISC_ARE_YOU_SURE], packet.LocalizedText.Strings[(int)GameString.MISC_GAME_TITLE], MessageBoxButtons.YesNo);
                         if (dr == DialogResult.Yes)
                         {
                             Exit();
@@ -132,7 +132,7 @@ namespace Syletix
                 packet.bKillShaders = true;
             }
 
-            Window.Title = packet.LocalizedText.TalkinBout[1];
+            Window.Title = packet.LocalizedText.Strings[(int)GameString.MISC_GAME_TITLE];
         }
         private void UpdateGamePacket(ref GameTime gameTime)
         {
@@ -183,7 +183,7 @@ namespace Syletix
                 {
                     if (!packet.Scene.bFinished)
                     {
-                        DialogResult dr = MessageBox.Show(packet.LocalizedText.TalkinBout[4], packet.LocalizedText.TalkinBout[1], MessageBoxButtons.YesNo);
+                        DialogResult dr = MessageBox.Show(packet.LocalizedText.Strings[(int)GameString.MISC_ARE_YOU_SURE], packet.LocalizedText.Strings[(int)GameString.MISC_GAME_TITLE], MessageBoxButtons.YesNo);
                         if (dr != DialogResult.Yes)
                         {
                             e.Cancel = true;

@@ -274,7 +274,7 @@ namespace Syletix
             InitializeMenuFontColors(ref packet);
             
             // adjust copyright, as necessary
-            this.menu.sCopyright = packet.LocalizedText.TalkinBout[3];
+            this.menu.sCopyright = packet.LocalizedText.Strings[(int)GameString.MISC_COPYRIGHT];
             this.menu.v2CopyrightPosition = new Vector2(400f - this.menu.copyright.MeasureString(this.menu.sCopyright).X / 2f, packet.TitleSafeArea.Bottom - this.menu.copyright.MeasureString(this.menu.sCopyright).Y);
 
             // no scrolling menu
@@ -298,14 +298,14 @@ namespace Syletix
             // load controls graphics
             this.InitializeMenuControlGraphics(ref packet);
 
-            menu.sThread_YourScore = packet.LocalizedText.TalkinBout[24];
-            menu.sThread_LeaderboardUnavailable = packet.LocalizedText.TalkinBout[25];
+            menu.sThread_YourScore = packet.LocalizedText.Strings[(int)GameString.HIGH_SCORE_YOUR_SCORE];
+            menu.sThread_LeaderboardUnavailable = packet.LocalizedText.Strings[(int)GameString.HIGH_SCORE_LEADERBOARD_UNAVAILABLE];
 
-            menu.sThread_BadUsername = packet.LocalizedText.TalkinBout[35];
-            menu.sThread_BadConfirmation = packet.LocalizedText.TalkinBout[37];
-            menu.sThread_BadConnection = packet.LocalizedText.TalkinBout[36];
+            menu.sThread_BadUsername = packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_USERNAME];
+            menu.sThread_BadConfirmation = packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_CONFIRMATION];
+            menu.sThread_BadConnection = packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_NO_SERVICE];
 
-            menu.sThread_Level = packet.LocalizedText.TalkinBout[17];
+            menu.sThread_Level = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_LEVEL];
         }
 
         private void InitializeMenuLights(ref GamePacket packet)
@@ -348,9 +348,9 @@ namespace Syletix
         {   // set up the menu options list
             this.menu.sOptions = new string[3];
 
-            this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[5];
-            this.menu.sOptions[1] = packet.LocalizedText.TalkinBout[7];
-            this.menu.sOptions[2] = packet.LocalizedText.TalkinBout[9];
+            this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.MAIN_MENU_PLAY];
+            this.menu.sOptions[1] = packet.LocalizedText.Strings[(int)GameString.MAIN_MENU_OPTIONS];
+            this.menu.sOptions[2] = packet.LocalizedText.Strings[(int)GameString.MAIN_MENU_EXIT];
 
             // where'd these drawing positions come from?
             this.menu.fMenuSpacing = 32f;
@@ -541,7 +541,7 @@ namespace Syletix
                         {   packet.GameData.data.fMusicVolume = 1f;
                         }
 
-                        this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[10] + ": " + ((int)(packet.GameData.data.fMusicVolume * 100) + "%");
+                        this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_MUSIC_VOLUME] + ": " + ((int)(packet.GameData.data.fMusicVolume * 100) + "%");
                         packet.Audio.UpdateVolume(ref packet);
                         break;
 
@@ -554,7 +554,7 @@ namespace Syletix
                         {   packet.GameData.data.fSoundVolume = 1f;
                         }
 
-                        this.menu.sOptions[1] = packet.LocalizedText.TalkinBout[11] + ": " + ((int)(packet.GameData.data.fSoundVolume * 100) + "%");
+                        this.menu.sOptions[1] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_SOUND_EFFECTS_VOLUME] + ": " + ((int)(packet.GameData.data.fSoundVolume * 100) + "%");
                         packet.Audio.UpdateVolume(ref packet);
 
                         if (this.menu.dSoundTest < packet.TotalMS())
@@ -568,17 +568,17 @@ namespace Syletix
 
                         case 2:
                         packet.GameData.data.bCaptions = true;
-                        this.menu.sOptions[2] = packet.LocalizedText.TalkinBout[12] + ": " + (packet.GameData.data.bCaptions ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
+                        this.menu.sOptions[2] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_HINTS] + ": " + (packet.GameData.data.bCaptions ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
                         break;
 
                         case 3:
                         packet.GameData.data.bShaders = true;
-                        this.menu.sOptions[3] = packet.LocalizedText.TalkinBout[13] + ": " + (packet.GameData.data.bShaders ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
+                        this.menu.sOptions[3] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_SHADERS] + ": " + (packet.GameData.data.bShaders ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
                         break;
 
                         case 4:
                         packet.GameData.data.bFullscreen = true;
-                        this.menu.sOptions[4] = packet.LocalizedText.TalkinBout[14] + ": " + (packet.GameData.data.bFullscreen ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
+                        this.menu.sOptions[4] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_FULLSCREEN] + ": " + (packet.GameData.data.bFullscreen ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
                         break;
                     }
                 }
@@ -594,7 +594,7 @@ namespace Syletix
                         {   packet.GameData.data.fMusicVolume = 0f;
                         }
 
-                        this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[10] + ": " + ((int)(packet.GameData.data.fMusicVolume * 100) + "%");
+                        this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_MUSIC_VOLUME] + ": " + ((int)(packet.GameData.data.fMusicVolume * 100) + "%");
                         packet.Audio.UpdateVolume(ref packet);
                         break;
 
@@ -607,7 +607,7 @@ namespace Syletix
                         {   packet.GameData.data.fSoundVolume = 0f;
                         }
 
-                        this.menu.sOptions[1] = packet.LocalizedText.TalkinBout[11] + ": " + ((int)(packet.GameData.data.fSoundVolume * 100) + "%");
+                        this.menu.sOptions[1] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_SOUND_EFFECTS_VOLUME] + ": " + ((int)(packet.GameData.data.fSoundVolume * 100) + "%");
                         packet.Audio.UpdateVolume(ref packet);
 
                         if (this.menu.dSoundTest < packet.TotalMS())
@@ -618,17 +618,17 @@ namespace Syletix
 
                         case 2:
                         packet.GameData.data.bCaptions = false;
-                        this.menu.sOptions[2] = packet.LocalizedText.TalkinBout[12] + ": " + (packet.GameData.data.bCaptions ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
+                        this.menu.sOptions[2] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_HINTS] + ": " + (packet.GameData.data.bCaptions ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
                         break;
 
                         case 3:
                         packet.GameData.data.bShaders = false;
-                        this.menu.sOptions[3] = packet.LocalizedText.TalkinBout[13] + ": " + (packet.GameData.data.bShaders ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
+                        this.menu.sOptions[3] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_SHADERS] + ": " + (packet.GameData.data.bShaders ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
                         break;
 
                         case 4:
                         packet.GameData.data.bFullscreen = false;
-                        this.menu.sOptions[4] = packet.LocalizedText.TalkinBout[14] + ": " + (packet.GameData.data.bFullscreen ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
+                        this.menu.sOptions[4] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_FULLSCREEN] + ": " + (packet.GameData.data.bFullscreen ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
                         break;
                     }
                 }
@@ -676,7 +676,7 @@ namespace Syletix
             }
 
             else
-            {   this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[38] + ":";
+            {   this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_ADDRESS] + ":";
                 this.menu.v2OptionPosition[0].X = 160f;
 
                 packet.GameData.data.sEmail = string.Empty;
@@ -716,7 +716,7 @@ namespace Syletix
                 this.menu.sEmail = packet.GameData.data.sEmail;
 
                 this.menu.sOptions = new string[1];
-                this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[39];
+                this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_SUBMITTING];
 
                 this.menu.bScroll = false;
                 this.menu.iScrollBegins = 0;
@@ -737,7 +737,7 @@ namespace Syletix
             }
 
             else
-            {   this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[40];
+            {   this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_PREUSERNAME];
                 this.menu.v2OptionPosition[0].X = 160f;
 
                 packet.GameData.data.sUsername = string.Empty;
@@ -766,7 +766,7 @@ namespace Syletix
             }
 
             if (!bSafeToProceed)
-            {   this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[37] + ":";
+            {   this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_CONFIRMATION] + ":";
                 this.menu.v2OptionPosition[0].X = 160f;
 
                 this.menu.sOptions[1] = string.Empty;
@@ -792,7 +792,7 @@ namespace Syletix
                 this.menu.sPassword = this.menu.sOptions[1];
 
                 this.menu.sOptions = new string[1];
-                this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[39];
+                this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_SUBMITTING];
 
                 this.menu.bScroll = false;
                 this.menu.iScrollBegins = 0;
@@ -873,7 +873,7 @@ namespace Syletix
         {   packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.SELECT);
 
             this.menu.sOptions = new string[1];
-            this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[22];
+            this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.HIGH_SCORE_MENU_PLEASE_WAIT];
 
             this.menu.bScroll = false;
             this.menu.iScrollBegins = 0;
@@ -910,9 +910,9 @@ namespace Syletix
                     }
 
                     if (this.menu.sOptions.Length >= 1)
-                    {   if (   this.menu.sOptions[0] != packet.LocalizedText.TalkinBout[37] + ":" 
-                            && this.menu.sOptions[0] != packet.LocalizedText.TalkinBout[38] + ":"
-                            && this.menu.sOptions[0] != packet.LocalizedText.TalkinBout[40] + ":")
+                    {   if (   this.menu.sOptions[0] != packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_CONFIRMATION] + ":" 
+                            && this.menu.sOptions[0] != packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_ADDRESS] + ":"
+                            && this.menu.sOptions[0] != packet.LocalizedText.Strings[(int)GameString.REGISTER_WARNING_PREUSERNAME] + ":")
                         {   packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.SELECT);
                         }
                     }
@@ -1549,9 +1549,9 @@ namespace Syletix
 
         private void FadingOutToMain(ref GamePacket packet)
         {   this.menu.sOptions = new string[3];
-            this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[5];
-            this.menu.sOptions[1] = packet.LocalizedText.TalkinBout[7];
-            this.menu.sOptions[2] = packet.LocalizedText.TalkinBout[9];
+            this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.MAIN_MENU_PLAY];
+            this.menu.sOptions[1] = packet.LocalizedText.Strings[(int)GameString.MAIN_MENU_OPTIONS];
+            this.menu.sOptions[2] = packet.LocalizedText.Strings[(int)GameString.MAIN_MENU_EXIT];
 
             this.menu.v2OptionPosition = new Vector2[3];
             for (uint i = 0; i < 3; ++i)
@@ -1582,28 +1582,28 @@ namespace Syletix
             this.menu.v2ScoreColumnThreePosition = new Vector2[36];
 
             for (uint i = 0; i < 36; ++i)
-            {   this.menu.sOptions[i] = packet.LocalizedText.TalkinBout[17] + " " + (i + 1);
+            {   this.menu.sOptions[i] = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_LEVEL] + " " + (i + 1);
 
                 if (packet.GameData.data.iLevelsUnlocked > i)
                 {   if (packet.GameData.data.fLeastTurns[i] != null)
-                    {   this.menu.sScoreColumnTwo[i] = packet.LocalizedText.TalkinBout[18] + ": " + packet.GameData.data.fLeastTurns[i];
+                    {   this.menu.sScoreColumnTwo[i] = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_BEST_TURNS] + ": " + packet.GameData.data.fLeastTurns[i];
                     }
 
                     else
-                    {   this.menu.sScoreColumnTwo[i] = packet.LocalizedText.TalkinBout[18] + ": ?";
+                    {   this.menu.sScoreColumnTwo[i] = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_BEST_TURNS] + ": ?";
                     }
  
                     if (packet.GameData.data.fBestTime[i] != null)
-                    {   this.menu.sScoreColumnThree[i] = packet.LocalizedText.TalkinBout[19] + ": " + System.Math.Round((double)packet.GameData.data.fBestTime[i], (2));
+                    {   this.menu.sScoreColumnThree[i] = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_BEST_TIME] + ": " + System.Math.Round((double)packet.GameData.data.fBestTime[i], (2));
                     }
 
                     else
-                    {   this.menu.sScoreColumnThree[i] = packet.LocalizedText.TalkinBout[19] + ": ?";
+                    {   this.menu.sScoreColumnThree[i] = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_BEST_TIME] + ": ?";
                     }
                 }
 
                 else
-                {   this.menu.sScoreColumnTwo[i] = "<" + packet.LocalizedText.TalkinBout[20] + ">";
+                {   this.menu.sScoreColumnTwo[i] = "<" + packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_LOCKED] + ">";
                     this.menu.sScoreColumnThree[i] = string.Empty;
                 }
 
@@ -1635,7 +1635,7 @@ namespace Syletix
 
             // set up options list
             this.menu.sOptions = new string[1];
-            this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[22];
+            this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.HIGH_SCORE_MENU_PLEASE_WAIT];
 
             // don't bother scrolling
             this.menu.bScroll = false;
@@ -1663,17 +1663,17 @@ namespace Syletix
 
             // don't forget important info      
             this.menu.bNote = true;
-            this.menu.sNote = packet.LocalizedText.TalkinBout[23];
+            this.menu.sNote = packet.LocalizedText.Strings[(int)GameString.HIGH_SCORE_MENU_HINT];
             this.menu.v2NotePosition = new Vector2(400f - this.menu.copyright.MeasureString(this.menu.sNote).X / 2f, packet.TitleSafeArea.Bottom - this.menu.copyright.MeasureString(this.menu.sNote).Y);
         }
 
         private void FadingOutToOptions(ref GamePacket packet)
         {   this.menu.sOptions = new string[5];
-            this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[10] + ": " + (int)(packet.GameData.data.fMusicVolume * 100) + "%";
-            this.menu.sOptions[1] = packet.LocalizedText.TalkinBout[11] + ": " + (int)(packet.GameData.data.fSoundVolume * 100) + "%";
-            this.menu.sOptions[2] = packet.LocalizedText.TalkinBout[12] + ": " + (packet.GameData.data.bCaptions ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
-            this.menu.sOptions[3] = packet.LocalizedText.TalkinBout[13] + ": " + (packet.GameData.data.bShaders ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
-            this.menu.sOptions[4] = packet.LocalizedText.TalkinBout[14] + ": " + (packet.GameData.data.bFullscreen ? packet.LocalizedText.TalkinBout[15] : packet.LocalizedText.TalkinBout[16]);
+            this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_MUSIC_VOLUME] + ": " + (int)(packet.GameData.data.fMusicVolume * 100) + "%";
+            this.menu.sOptions[1] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_SOUND_EFFECTS_VOLUME] + ": " + (int)(packet.GameData.data.fSoundVolume * 100) + "%";
+            this.menu.sOptions[2] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_HINTS] + ": " + (packet.GameData.data.bCaptions ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
+            this.menu.sOptions[3] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_SHADERS] + ": " + (packet.GameData.data.bShaders ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
+            this.menu.sOptions[4] = packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_FULLSCREEN] + ": " + (packet.GameData.data.bFullscreen ? packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_ON] : packet.LocalizedText.Strings[(int)GameString.OPTIONS_MENU_OFF]);
 
             this.menu.v2OptionPosition = new Vector2[5];
             for (uint i = 0; i < 5; ++i)
@@ -1696,8 +1696,8 @@ namespace Syletix
 
         private void FadingOutToExtra(ref GamePacket packet)
         {   this.menu.sOptions = new string[2];
-            this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[26];
-            this.menu.sOptions[1] = packet.LocalizedText.TalkinBout[27];
+            this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.EXTRAS_MENU_REGISTER];
+            this.menu.sOptions[1] = packet.LocalizedText.Strings[(int)GameString.EXTRAS_MENU_PLAY_DOWNLOADABLE];
 
             this.menu.v2OptionPosition = new Vector2[3];
             for (uint i = 0; i < 2; ++i)
@@ -1720,7 +1720,7 @@ namespace Syletix
 
         private void FadingOutToBonusLevels(ref GamePacket packet)
         {   this.menu.sOptions = new string[1];
-            this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[22];
+            this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.HIGH_SCORE_MENU_PLEASE_WAIT];
 
             this.menu.bScroll = false;
             this.menu.iScrollBegins = 0;
@@ -1744,7 +1744,7 @@ namespace Syletix
         {   // build action list
             if (packet.GameData.data.sEmail == string.Empty)
             {   this.menu.sOptions = new string[4];
-                this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[28] + ":";
+                this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_ENTER_EMAIL] + ":";
                 this.menu.sOptions[1] = string.Empty;
                 this.menu.sOptions[2] = string.Empty;
                 this.menu.sOptions[3] = string.Empty;
@@ -1764,7 +1764,7 @@ namespace Syletix
 
             else if (packet.GameData.data.sUsername == string.Empty)
             {   this.menu.sOptions = new string[4];
-                this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[29] + ":";
+                this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_ENTER_USERNAME] + ":";
                 this.menu.sOptions[1] = string.Empty;
                 this.menu.sOptions[2] = string.Empty;
                 this.menu.sOptions[3] = string.Empty;
@@ -1784,7 +1784,7 @@ namespace Syletix
 
             else if (packet.GameData.data.sPassword == string.Empty || packet.GameData.data.sPassword == null)
             {   this.menu.sOptions = new string[4];
-                this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[30] + ":";
+                this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_ENTER_CONFIRMATION] + ":";
                 this.menu.sOptions[1] = string.Empty;
                 this.menu.sOptions[2] = string.Empty;
                 this.menu.sOptions[3] = string.Empty;
@@ -1804,10 +1804,10 @@ namespace Syletix
 
             else
             {   this.menu.sOptions = new string[5];
-                this.menu.sOptions[0] = packet.LocalizedText.TalkinBout[31];
-                this.menu.sOptions[1] = packet.LocalizedText.TalkinBout[32] + ": " + packet.GameData.data.sEmail;
-                this.menu.sOptions[2] = packet.LocalizedText.TalkinBout[33] + ": " + packet.GameData.data.sUsername;
-                this.menu.sOptions[3] = packet.LocalizedText.TalkinBout[34] + ": " + packet.GameData.data.sPassword;
+                this.menu.sOptions[0] = packet.LocalizedText.Strings[(int)GameString.REGISTER_SUCCESS];
+                this.menu.sOptions[1] = packet.LocalizedText.Strings[(int)GameString.REGISTER_EMAIL] + ": " + packet.GameData.data.sEmail;
+                this.menu.sOptions[2] = packet.LocalizedText.Strings[(int)GameString.REGISTER_USERNAME] + ": " + packet.GameData.data.sUsername;
+                this.menu.sOptions[3] = packet.LocalizedText.Strings[(int)GameString.REGISTER_CONFIRMATION] + ": " + packet.GameData.data.sPassword;
                 this.menu.sOptions[4] = string.Empty;
 
                 this.menu.v2Input[0] = new Vector2(160f, (576f - 19f - 69f));
@@ -1908,7 +1908,7 @@ namespace Syletix
 
                     else
                     {   packet.SpriteBatch.DrawString(this.menu.font, this.menu.sOptions[i], this.menu.v2OptionPosition[i] - new Vector2(0f, this.menu.fMenuSpacing * this.menu.iScrollBegins), this.menu.clrGray, 0f, Vector2.Zero, new Vector2(1f, 1f), SpriteEffects.None, 1f);
-                        if (this.menu.type == MenuType.NEW_GAME && this.menu.sScoreColumnTwo[i] == "<" + packet.LocalizedText.TalkinBout[20] + ">")
+                        if (this.menu.type == MenuType.NEW_GAME && this.menu.sScoreColumnTwo[i] == "<" + packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_LOCKED] + ">")
                         {   packet.SpriteBatch.DrawString(this.menu.font, this.menu.sScoreColumnTwo[i], this.menu.v2ScoreColumnTwoPosition[i] - new Vector2(0f, (this.menu.fMenuSpacing * this.menu.iScrollBegins)), this.menu.clrGray, 0f, Vector2.Zero, new Vector2(1f, 1f), SpriteEffects.None, 1f);
                             packet.SpriteBatch.DrawString(this.menu.font, this.menu.sScoreColumnThree[i], this.menu.v2ScoreColumnThreePosition[i] - new Vector2(0f, (this.menu.fMenuSpacing * this.menu.iScrollBegins)), this.menu.clrGray, 0f, Vector2.Zero, new Vector2(1f, 1f), SpriteEffects.None, 1f);
                         }
@@ -2175,49 +2175,49 @@ namespace Syletix
         private void LoadTitleStrings(ref GamePacket packet)
         {   // load the strings
             this.stats.sTitle = new string[4];
-            this.stats.sTitle[0] = packet.LocalizedText.TalkinBout[45] + ": " + Math.Round(packet.Stats.fTime);
-            this.stats.sTitle[1] = packet.LocalizedText.TalkinBout[46] + ": " + packet.Stats.fTurns;
-            this.stats.sTitle[2] = packet.LocalizedText.TalkinBout[47] + ": " + Math.Round((double)packet.Stats.fTotalScore);
-            this.stats.sTitle[3] = packet.LocalizedText.TalkinBout[48];
+            this.stats.sTitle[0] = packet.LocalizedText.Strings[(int)GameString.STATS_TIME] + ": " + Math.Round(packet.Stats.fTime);
+            this.stats.sTitle[1] = packet.LocalizedText.Strings[(int)GameString.STATS_TURNS] + ": " + packet.Stats.fTurns;
+            this.stats.sTitle[2] = packet.LocalizedText.Strings[(int)GameString.STATS_SCORE] + ": " + Math.Round((double)packet.Stats.fTotalScore);
+            this.stats.sTitle[3] = packet.LocalizedText.Strings[(int)GameString.STATS_CONTINUE];
         }
 
         private void LoadLeftText(ref GamePacket packet, uint iLevel)
         {   // load stat strings
             this.stats.sTextLeft = new string[3];
             if (packet.GameData.data.fBestTime[iLevel - 1] != null)
-            {   this.stats.sTextLeft[0] = packet.LocalizedText.TalkinBout[52] + ":\n"
-                                        + packet.LocalizedText.TalkinBout[53] + ":\n"    
-                                        + packet.LocalizedText.TalkinBout[54] + ":\n"    
-                                        + packet.LocalizedText.TalkinBout[55] + ":\n";
+            {   this.stats.sTextLeft[0] = packet.LocalizedText.Strings[(int)GameString.STATS_TIME_ALLOWED] + ":\n"
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_BEST_TIME] + ":\n"    
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_POINTS] + ":\n"    
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_RECORD] + ":\n";
             }
 
             else
-            {   this.stats.sTextLeft[0] = packet.LocalizedText.TalkinBout[52] + ":\n"    
-                                        + packet.LocalizedText.TalkinBout[54] + ":\n\n";
+            {   this.stats.sTextLeft[0] = packet.LocalizedText.Strings[(int)GameString.STATS_TIME_ALLOWED] + ":\n"    
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_POINTS] + ":\n\n";
             }
 
             if (packet.GameData.data.fLeastTurns[Convert.ToUInt16(this.sNextFile) - 1] != null)
-            {   this.stats.sTextLeft[1] = packet.LocalizedText.TalkinBout[56] + ":\n"    
-                                        + packet.LocalizedText.TalkinBout[60] + ":\n"    
-                                        + packet.LocalizedText.TalkinBout[54] + ":\n"    
-                                        + packet.LocalizedText.TalkinBout[55] + ":\n";
+            {   this.stats.sTextLeft[1] = packet.LocalizedText.Strings[(int)GameString.STATS_TURNS_ALLOWED] + ":\n"    
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_BEST_TURNS] + ":\n"    
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_POINTS] + ":\n"    
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_RECORD] + ":\n";
             }
 
             else
-            {   this.stats.sTextLeft[1] = packet.LocalizedText.TalkinBout[56] + ":\n"    
-                                        + packet.LocalizedText.TalkinBout[54] + ":\n\n";
+            {   this.stats.sTextLeft[1] = packet.LocalizedText.Strings[(int)GameString.STATS_TURNS_ALLOWED] + ":\n"    
+                                        + packet.LocalizedText.Strings[(int)GameString.STATS_POINTS] + ":\n\n";
             }
 
             if (packet.Stats.fTimeScore > packet.GameData.data.fTimeScore[iLevel - 1])
-            {   this.stats.sTextLeft[2] = packet.LocalizedText.TalkinBout[57] + "\n";
+            {   this.stats.sTextLeft[2] = packet.LocalizedText.Strings[(int)GameString.STATS_NEW_BEST_TIME] + "\n";
             }
 
             if (packet.Stats.fTurnScore > packet.GameData.data.fTurnScore[iLevel - 1])
-            {   this.stats.sTextLeft[2] += packet.LocalizedText.TalkinBout[58];
+            {   this.stats.sTextLeft[2] += packet.LocalizedText.Strings[(int)GameString.STATS_NEW_BEST_TURNS];
             }
 
             if (this.stats.sTextLeft[2] == null)
-            {   this.stats.sTextLeft[2] = packet.LocalizedText.TalkinBout[59];
+            {   this.stats.sTextLeft[2] = packet.LocalizedText.Strings[(int)GameString.STATS_REPLAY_HINT];
             }
         }
 
@@ -2252,9 +2252,9 @@ namespace Syletix
 
         private void LoadOptionsText(ref GamePacket packet)
         {   this.stats.sOption = new string[3];
-            this.stats.sOption[0] = packet.LocalizedText.TalkinBout[49];
-            this.stats.sOption[1] = packet.LocalizedText.TalkinBout[50];
-            this.stats.sOption[2] = packet.LocalizedText.TalkinBout[51];
+            this.stats.sOption[0] = packet.LocalizedText.Strings[(int)GameString.STATS_NEXT];
+            this.stats.sOption[1] = packet.LocalizedText.Strings[(int)GameString.STATS_REPLAY];
+            this.stats.sOption[2] = packet.LocalizedText.Strings[(int)GameString.STATS_QUIT];
         }
 
         private void LoadTitlePositions(ref GamePacket packet)
@@ -2602,114 +2602,114 @@ namespace Syletix
             switch (cutscene.iCutscene)
             {   case 0:
                 if (this.cutscene.player.PlayPosition.Seconds > 0 && this.cutscene.iCaption == -1)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[112], 6000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_00], 6000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 7 && this.cutscene.iCaption == 0)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[113], 3000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_01], 3000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 11 && this.cutscene.iCaption == 1)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[114], 6000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_02], 6000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 18 && this.cutscene.iCaption == 2)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[115], 7000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_03], 7000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 26 && this.cutscene.iCaption == 3)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[116], 3000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_04], 3000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 30 && this.cutscene.iCaption == 4)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[117], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_05], LOGO_TIMER);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 36 && this.cutscene.iCaption == 5)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[118], 3000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_06], 3000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 39 && this.cutscene.iCaption == 6)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[119], 4000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_07], 4000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 44 && this.cutscene.iCaption == 7)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[120], 3000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_08], 3000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 48 && this.cutscene.iCaption == 8)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[121], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_09], LOGO_TIMER);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 54 && this.cutscene.iCaption == 9)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[122], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_10], LOGO_TIMER);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Minutes > 0 && this.cutscene.player.PlayPosition.Seconds > 1 && this.cutscene.iCaption == 10)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[123], 4500);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_11], 4500);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Minutes > 0 && this.cutscene.player.PlayPosition.Seconds > 6 && this.cutscene.iCaption == 11)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[124], 6000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_12], 6000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Minutes > 0 && this.cutscene.player.PlayPosition.Seconds > 14 && this.cutscene.iCaption == 12)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[125], 7000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_13], 7000);
                     ++this.cutscene.iCaption;
                 }
                 break;
 
                 case 1:
                 if (this.cutscene.player.PlayPosition.Seconds > 1 && this.cutscene.iCaption == -1)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[126], 4000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_00], 4000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 6 && this.cutscene.iCaption == 0)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[127], 7000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_01], 7000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 14 && this.cutscene.iCaption == 1)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[128], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_02], LOGO_TIMER);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 20 && this.cutscene.iCaption == 2)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[129], 7000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_03], 7000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 28 && this.cutscene.iCaption == 3)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[130], 4000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_04], 4000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 33 && this.cutscene.iCaption == 4)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[131], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_05], LOGO_TIMER);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 39 && this.cutscene.iCaption == 5)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[132], 3000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_06], 3000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 43 && this.cutscene.iCaption == 6)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[133], 4000);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_07], 4000);
                     ++this.cutscene.iCaption;
                 }
                 break;

@@ -34,7 +34,7 @@ namespace Syletix.Tests
                 Thread.Sleep(1100);
                 d.Frames(3);
                 Assert.True(d.Scene.cutscene.bCaption);
-                Assert.Equal(d.Packet.LocalizedText.TalkinBout[112], d.Scene.cutscene.sCaption);
+                Assert.Equal(d.Packet.LocalizedText.Strings[(int)GameString.INTRO_00], d.Scene.cutscene.sCaption);
 
                 // the cutscene takes Space once it has faded in
                 d.Hold(Keys.Space);
@@ -49,7 +49,7 @@ namespace Syletix.Tests
                 Assert.Equal(326.4f, map.v2DoorPosition.X, 2);
                 Assert.Equal(306f, map.v2DoorPosition.Y, 2);
                 Assert.True(map.bHint);
-                Assert.Equal(d.Packet.LocalizedText.TalkinBout[61], map.sHint);
+                Assert.Equal(d.Packet.LocalizedText.Strings[(int)GameString.HINT_FIND_EXIT], map.sHint);
             }
         }
 

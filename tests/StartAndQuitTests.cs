@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
+using Syletix.Classes;
 using Xunit;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
@@ -16,7 +17,7 @@ namespace Syletix.Tests
             using (GameDriver d = new GameDriver())
             {
                 d.Frames(1);
-                Assert.Equal(d.Packet.LocalizedText.TalkinBout[1], d.form.Text);
+                Assert.Equal(d.Packet.LocalizedText.Strings[(int)GameString.MISC_GAME_TITLE], d.form.Text);
                 Assert.Equal(new System.Drawing.Size(800, 600), d.form.ClientSize);
                 Assert.Equal("logo_dalrivel", d.Scene.logo.sFile);
                 Assert.NotNull(d.Packet.GameData);
@@ -62,7 +63,7 @@ namespace Syletix.Tests
                 {
                     d.Hold(Keys.LeftControl, Keys.Q);
                     d.Frames(5);
-                    Assert.Equal(new[] { d.Packet.LocalizedText.TalkinBout[1] }, no.captions);
+                    Assert.Equal(new[] { d.Packet.LocalizedText.Strings[(int)GameString.MISC_GAME_TITLE] }, no.captions);
                     Assert.False(d.form.IsDisposed);
                 }
                 using (DialogWatcher yes = d.Answer(DialogResult.Yes))

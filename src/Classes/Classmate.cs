@@ -531,12 +531,12 @@ namespace Syletix.Classes
                     if (bMale)
                     {
                         packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_THANKS_0);
-                        packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[80], 4000);
+                        packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_THANKS], 4000);
                     }
                     else
                     {
                         packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_THANKS_0);
-                        packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[101], 4000);
+                        packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_THANKS], 4000);
                     }
                     bFree = true;
                     iVocalTaunt = 0;
@@ -553,60 +553,60 @@ namespace Syletix.Classes
                                 if (bMale)
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_PIGGYBACK_0);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[81], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_PIGGYBACK_0], 4000);
                                 }
                                 else
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_PIGGYBACK_0);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[102], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_PIGGYBACK_0], 4000);
                                 }
                                 break;
                             case 1:
                                 if (bMale)
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_PIGGYBACK_1);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[82], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_PIGGYBACK_1], 4000);
                                 }
                                 else
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_PIGGYBACK_1);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[103], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_PIGGYBACK_1], 4000);
                                 }
                                 break;
                             case 2:
                                 if (bMale)
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_PIGGYBACK_2);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[83], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_PIGGYBACK_2], 4000);
                                 }
                                 else
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_PIGGYBACK_2);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[104], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_PIGGYBACK_2], 4000);
                                 }
                                 break;
                             case 3:
                                 if (bMale)
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_PIGGYBACK_3);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[84], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_PIGGYBACK_3], 4000);
                                 }
                                 else
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_PIGGYBACK_3);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[105], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_PIGGYBACK_3], 4000);
                                 }
                                 break;
                             case 4:
                                 if (bMale)
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_PIGGYBACK_4);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[85], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_PIGGYBACK_4], 4000);
                                 }
                                 else
                                 {
                                     packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_PIGGYBACK_4);
-                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[106], 4000);
+                                    packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_PIGGYBACK_4], 4000);
                                 }
                                 break;
                         }
@@ -630,60 +630,60 @@ namespace Syletix.Classes
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_TAUNT_0);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[70], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_TAUNT_0], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_TAUNT_0);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[91], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_TAUNT_0], 4000);
                         }
                         break;
                     case 1:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_TAUNT_1);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[71], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_TAUNT_1], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_TAUNT_1);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[92], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_TAUNT_1], 4000);
                         }
                         break;
                     case 2:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_TAUNT_2);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[72], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_TAUNT_2], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_TAUNT_2);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[93], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_TAUNT_2], 4000);
                         }
                         break;
                     case 3:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_TAUNT_3);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[73], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_TAUNT_3], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_TAUNT_3);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[94], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_TAUNT_3], 4000);
                         }
                         break;
                     case 4:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_TAUNT_4);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[74], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_TAUNT_4], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_TAUNT_4);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[95], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_TAUNT_4], 4000);
                         }
                         break;
                 }
@@ -705,60 +705,60 @@ namespace Syletix.Classes
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_OUCH_0);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[75], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_OUCH_0], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_OUCH_0);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[96], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_OUCH_0], 4000);
                         }
                         break;
                     case 1:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_OUCH_1);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[76], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_OUCH_1], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_OUCH_1);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[97], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_OUCH_1], 4000);
                         }
                         break;
                     case 2:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_OUCH_2);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[77], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_OUCH_2], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_OUCH_2);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[98], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_OUCH_2], 4000);
                         }
                         break;
                     case 3:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_OUCH_3);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[78], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_OUCH_3], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_OUCH_3);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[99], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_OUCH_3], 4000);
                         }
                         break;
                     case 4:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_OUCH_4);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[79], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_OUCH_4], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_OUCH_4);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[100], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_OUCH_4], 4000);
                         }
                         break;
                 }
@@ -781,60 +781,60 @@ namespace Syletix.Classes
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_LEAVING_0);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[86], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_LEAVING_0], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_LEAVING_0);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[107], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_LEAVING_0], 4000);
                         }
                         break;
                     case 1:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_LEAVING_1);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[87], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_LEAVING_1], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_LEAVING_1);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[108], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_LEAVING_1], 4000);
                         }
                         break;
                     case 2:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_LEAVING_2);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[88], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_LEAVING_2], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_LEAVING_2);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[109], 6000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_LEAVING_2], 6000);
                         }
                         break;
                     case 3:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_LEAVING_3);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[89], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_LEAVING_3], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_LEAVING_3);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[110], 6000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_LEAVING_3], 6000);
                         }
                         break;
                     case 4:
                         if (bMale)
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.MALE_LEAVING_4);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[90], 4000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CHAUNCEY_LEAVING_4], 4000);
                         }
                         else
                         {
                             packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.FEMALE_LEAVING_4);
-                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.TalkinBout[111], 6000);
+                            packet.Scene.level.hud.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.SUSAN_LEAVING_4], 6000);
                         }
                         break;
                 }

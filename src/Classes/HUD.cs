@@ -90,10 +90,10 @@ namespace Syletix.Classes
             bold = packet.Content.Load<SpriteFont>("Fonts//hud_bold");
             font_hint = packet.Content.Load<SpriteFont>("Fonts//hint");
 
-            sPause = packet.LocalizedText.TalkinBout[41];
-            sContinue = packet.LocalizedText.TalkinBout[42];
-            sRestartLevel = packet.LocalizedText.TalkinBout[43];
-            sQuit = packet.LocalizedText.TalkinBout[44];
+            sPause = packet.LocalizedText.Strings[(int)GameString.HUD_PAUSED];
+            sContinue = packet.LocalizedText.Strings[(int)GameString.HUD_CONTINUE];
+            sRestartLevel = packet.LocalizedText.Strings[(int)GameString.HUD_RESTART];
+            sQuit = packet.LocalizedText.Strings[(int)GameString.HUD_QUIT];
 
             v2LevelPosition = new Vector2(packet.TitleSafeArea.Left + 20f, packet.TitleSafeArea.Top + 20f);
             v2TurnsPosition = new Vector2(packet.TitleSafeArea.Left + 50f, packet.TitleSafeArea.Top + 60);
@@ -146,7 +146,7 @@ namespace Syletix.Classes
         {
             if (sLevel == null)
             {
-                sLevel = packet.LocalizedText.TalkinBout[17] + " " + (packet.Scene.level.iLevel + 1).ToString();
+                sLevel = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_LEVEL] + " " + (packet.Scene.level.iLevel + 1).ToString();
             }
             if (packet.Scene.level.bPaused)
             {

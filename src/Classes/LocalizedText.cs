@@ -7,15 +7,15 @@ namespace Syletix.Classes
 {
     public class LocalizedText
     {
-        public List<String> TalkinBout;
+        public List<String> Strings;
 
         public LocalizedText()
         {
-            TalkinBout =  new List<string>();
+            Strings =  new List<string>();
             var reader = new StreamReader("Content//Text//localization.txt");
             while (!reader.EndOfStream)
             {
-                TalkinBout.Add(reader.ReadLine());
+                Strings.Add(reader.ReadLine());
             }
             reader.Close();
         }

@@ -328,39 +328,39 @@ namespace Syletix.Classes
 									switch (sHint)
 									{
 										case "Find the exit.":
-											sHint = packet.LocalizedText.TalkinBout[61];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_FIND_EXIT];
 											break;
 
 										case "Rotate the room by pressing Q or E.":
-											sHint = packet.LocalizedText.TalkinBout[62];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_ROTATE_ROOM];
 											break;
 
 										case "Fall through the floor to reach rooms beneath you.":
-											sHint = packet.LocalizedText.TalkinBout[63];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_FALL_THROUGH_FLOOR];
 											break;
 
 										case "If you get stuck, press Escape and select Restart.":
-											sHint = packet.LocalizedText.TalkinBout[64];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_RESTART];
 											break;
 
 										case "Put the block in its cradle.":
-											sHint = packet.LocalizedText.TalkinBout[65];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_MOVE_BLOCK];
 											break;
 
 										case "Blocks may move from room to room.":
-											sHint = packet.LocalizedText.TalkinBout[66];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_BLOCKS_TRAVEL];
 											break;
 
 										case "Avoid landing on the spikes!":
-											sHint = packet.LocalizedText.TalkinBout[67];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_SPIKES];
 											break;
 
 										case "Climb through the ceiling to access rooms above you.":
-											sHint = packet.LocalizedText.TalkinBout[68];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_CLIMB];
 											break;
 
 										case "Do not get caught by spiders!":
-											sHint = packet.LocalizedText.TalkinBout[69];
+											sHint = packet.LocalizedText.Strings[(int)GameString.HINT_SPIDERS];
 											break;
 
 										default:

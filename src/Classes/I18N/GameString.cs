@@ -4,7 +4,7 @@ namespace Syletix.Classes
     // Enumeration defining all the strings in the game. This will
     // require an appropriate string file!
     //------------------------------------------------------------
-    public enum ThisShitRightHere
+    public enum GameString
     {
         MISC_NO_XNA,
         MISC_GAME_TITLE,
