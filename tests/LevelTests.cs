@@ -290,7 +290,7 @@ namespace Syletix.Tests
                 // she says "Ouch!" as she lands, and, carried, has her first piggyback line 7.5 s later
                 d.ToLevel(10);
                 d.Route("R:60 .:300");
-                Assert.True(d.Scene.level.classmate.bStuckWithStupid);
+                Assert.True(d.Scene.level.classmate.bStuckWithSyletix);
                 FieldInfo voice = typeof(GameAudioEngine).GetField("classmate", BindingFlags.NonPublic | BindingFlags.Instance);
                 Cue ouch = (Cue)voice.GetValue(d.Packet.Audio);
                 Assert.True(ouch.bPlaying);
@@ -309,7 +309,7 @@ namespace Syletix.Tests
                 d.ToLevel(9);
                 // jump over Chauncey instead of picking him up, then on to the door in the next room
                 d.Route(".:20 R:50 R+U:50 R:120 R:60");
-                Assert.False(d.Scene.level.classmate.bStuckWithStupid);
+                Assert.False(d.Scene.level.classmate.bStuckWithSyletix);
                 Assert.Equal(1, d.Scene.level.player.iQuad);
                 Assert.InRange(d.Scene.level.player.v2Position.X, 172.8f, 249.6f);
                 d.Route("N:3 .:3");

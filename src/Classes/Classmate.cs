@@ -47,10 +47,10 @@ namespace Syletix.Classes
         uint iDontLeave;
 
         bool bMale;
-        float MAGIC_51_POINT_0 = 38.2f;
+        float fFloorHeight = 38.2f;
         float fMapSizeDivByTen = 38.4f;
         bool bFirstUpdate = true;
-        public bool bStuckWithStupid;
+        public bool bStuckWithSyletix;
 
         public Classmate(ref GamePacket packet, int iQuad, float fX, float fY, bool bMale)
         {
@@ -108,7 +108,7 @@ namespace Syletix.Classes
 
             if (!packet.Scene.level.cube.quad[iQuad].bFreeze)
             {
-                if (!bStuckWithStupid)
+                if (!bStuckWithSyletix)
                 {
                     UpdateJump(ref packet);
                     UpdateAlternativePosition(ref packet);
@@ -117,7 +117,7 @@ namespace Syletix.Classes
                 }
                 else
                 {
-                    UpdateStuckWithStupid(ref packet);
+                    UpdateStuckWithSyletix(ref packet);
                 }
 
                 UpdateAnimation(ref packet);
@@ -126,7 +126,7 @@ namespace Syletix.Classes
                 {
                     FaceSyletix(ref packet);
 
-                    if(v2Position.Y < 284 && !bStuckWithStupid)
+                    if(v2Position.Y < 284 && !bStuckWithSyletix)
                         PlayStandardTaunt(ref packet);
                     else
                         PlayPiggybackTaunts(ref packet);
@@ -140,7 +140,7 @@ namespace Syletix.Classes
 
         private void FaceSyletix(ref GamePacket packet)
         {
-            if (bCanJump && !bStuckWithStupid)
+            if (bCanJump && !bStuckWithSyletix)
             {
                 if (v2Position.X < packet.Scene.level.player.v2Position.X)
                 {
@@ -170,7 +170,7 @@ namespace Syletix.Classes
             }
         }
 
-        private void UpdateStuckWithStupid(ref GamePacket packet)
+        private void UpdateStuckWithSyletix(ref GamePacket packet)
         {
             iQuad = packet.Scene.level.player.iQuad;
             iAltQuad = packet.Scene.level.player.iAltQuad;
@@ -251,7 +251,7 @@ namespace Syletix.Classes
                 if (fDistance < 15.00f)
                 {
                     packet.Scene.level.player.bStuckWithClassmate = true;
-                    bStuckWithStupid = true;
+                    bStuckWithSyletix = true;
 
                     iCurrentFrame = iSequenceBegin[2];
                     animSequence = AnimationSequence.PIGGYBACK;
@@ -336,11 +336,11 @@ namespace Syletix.Classes
 
             if (uiMap == 1 || uiMap == 2 || uiMap == 4 || uiMap == 7)
             {
-                v2Position.Y = iY * MAGIC_51_POINT_0;
+                v2Position.Y = iY * fFloorHeight;
             }
             else
             {
-                if (v2Position.Y < (iY + 1) * MAGIC_51_POINT_0)
+                if (v2Position.Y < (iY + 1) * fFloorHeight)
                 {
                     if (bCanJump)
                     {
@@ -387,7 +387,7 @@ namespace Syletix.Classes
                 {
                     if (packet.Scene.level.cube.map.iMap[iQuad, iY, iX] == 1 || packet.Scene.level.cube.map.iMap[iQuad, iY, iX] == 7 || packet.Scene.level.cube.map.iMap[iQuad, iY, iX] == 5 || packet.Scene.level.cube.map.iMap[iQuad, iY, iX] == 4 || packet.Scene.level.cube.map.iMap[iQuad, iY, iX] == 2)
                     {
-                        v2Position.Y = iY * MAGIC_51_POINT_0;
+                        v2Position.Y = iY * fFloorHeight;
                         bCanJump = true;
                         BeginIdleAnimation(ref packet);
                         packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.LAND);
@@ -543,7 +543,7 @@ namespace Syletix.Classes
                     dVocalTimer = packet.TotalMS() + 7500;
                     return;
                 }
-                if (bStuckWithStupid)
+                if (bStuckWithSyletix)
                 {
                     if (dVocalTimer < packet.TotalMS())
                     {

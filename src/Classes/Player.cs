@@ -133,7 +133,7 @@ namespace Syletix.Classes
         public float fAlpha = 1f;
         public Color clr = Color.White;
         public bool bStuckWithClassmate = false;
-        float MAGIC_51_POINT_0 = 38.25f;
+        float fFloorHeight = 38.25f;
         Vector2 v2HalfMapSize = new Vector2(fHalfMapSize, fHalfMapSize);
         float fTriggerAngle;
         float fTriggerRadius;
@@ -360,7 +360,7 @@ namespace Syletix.Classes
             // Do not allow turning if the classmate is not grounded
             if (packet.Scene.level.classmate != null)
             {
-                if (packet.Scene.level.classmate.bCanJump == false && !packet.Scene.level.classmate.bStuckWithStupid)
+                if (packet.Scene.level.classmate.bCanJump == false && !packet.Scene.level.classmate.bStuckWithSyletix)
                 {
                     bBlockActive = true;
                 }
@@ -685,12 +685,12 @@ namespace Syletix.Classes
             // If there is a block under this one, and it is a wall block, drop me
             if (uCurrent == 1 || uCurrent == 2 || uCurrent == 4 || uCurrent == 7)
             {
-                v2Position.Y = iY * MAGIC_51_POINT_0;
+                v2Position.Y = iY * fFloorHeight;
             }
             else
             {
                 // If player is over a gap, allow them to fall
-                if (v2Position.Y < (iY + 1) * MAGIC_51_POINT_0)
+                if (v2Position.Y < (iY + 1) * fFloorHeight)
                 {
                     if (bCanJump)
                     {
@@ -782,7 +782,7 @@ namespace Syletix.Classes
                                 packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.DIE);
                             }
                         }
-                        v2Position.Y = iY * MAGIC_51_POINT_0;
+                        v2Position.Y = iY * fFloorHeight;
                         bCanJump = true;
                         packet.Audio.PlaySound(ref packet, GameAudioEngine.GameCue.LAND);
                         if (!bDead)
