@@ -81,7 +81,7 @@ namespace Syletix.Classes
             iSequenceEnd[(int)AnimationSequence.IDLE_LOOK] = 44;
 
             // Load spawn position
-            v2Origin = new Vector2(t2dImage[0].Width / 2f, (float)t2dImage[0].Height);
+            v2Origin = new Vector2(t2dImage[0].Width / 2f, t2dImage[0].Height);
             v2Position = packet.v2SpawnPosition;
             packet.v2SpawnPosition = new Vector2(256f, 256f);
         }
@@ -137,7 +137,7 @@ namespace Syletix.Classes
         Vector2 v2HalfMapSize = new Vector2(fHalfMapSize, fHalfMapSize);
         float fTriggerAngle;
         float fTriggerRadius;
-        float fMapSizeDivByTen = SceneVariables.SIZE / (float)SceneVariables.ROWS;
+        float fMapSizeDivByTen = SceneVariables.SIZE / SceneVariables.ROWS;
         float fTriggerOffset;
 
         public void Update(ref GamePacket packet)
@@ -161,7 +161,7 @@ namespace Syletix.Classes
             bPrevFreeze = packet.Scene.level.cube.quad[iQuad].bFreeze;
 
             // Store last frames Y
-            float v2LastY = v2Position.Y;
+            float fLastY = v2Position.Y;
 
             // If not frozen, update normally
             if (packet.Scene.level.cube.quad[iQuad].bFreeze == false)
@@ -194,13 +194,13 @@ namespace Syletix.Classes
             bFirstUpdate = false;
 
             // Update collision position which is a little behind the player
-            v2CollisionPosition.X = v2Position.X - (float)(Math.Sin(fRotation + (float)MathHelper.ToRadians(180.0f)) * 20.0f);
-            v2CollisionPosition.Y = v2Position.Y + (float)(Math.Cos(fRotation + (float)MathHelper.ToRadians(180.0f)) * 20.0f);
+            v2CollisionPosition.X = v2Position.X - (float)(Math.Sin(fRotation + MathHelper.ToRadians(180.0f)) * 20.0f);
+            v2CollisionPosition.Y = v2Position.Y + (float)(Math.Cos(fRotation + MathHelper.ToRadians(180.0f)) * 20.0f);
 
             // If this player will land on an edge, bump them up to ensure it happens
-            if (v2Position.Y < (v2LastY - fMapSizeDivByTen) && v2Position.Y >= (v2LastY - 300f))
+            if (v2Position.Y < (fLastY - fMapSizeDivByTen) && v2Position.Y >= (fLastY - 300f))
             {
-                v2Position.Y = v2LastY;
+                v2Position.Y = fLastY;
             }
 
             // If player is inside a block of this kind, push them up and prevent jumping
@@ -246,9 +246,9 @@ namespace Syletix.Classes
             {
                 if (Vector2.Distance(v2Position, packet.Scene.level.cube.map.v2DoorPosition) < fMapSizeDivByTen)
                 {
-                    if ((int)(Math.Round((double)packet.Scene.level.cube.map.fDoorRotation)) == 0 ||
-                        (int)(Math.Round((double)packet.Scene.level.cube.map.fDoorRotation % MathHelper.ToRadians(360.0f))) == 0 ||
-                        Math.Abs((int)(Math.Round((double)packet.Scene.level.cube.map.fDoorRotation % MathHelper.ToRadians(360.0f)))) == 6)
+                    if ((int)(Math.Round(packet.Scene.level.cube.map.fDoorRotation)) == 0 ||
+                        (int)(Math.Round(packet.Scene.level.cube.map.fDoorRotation % MathHelper.ToRadians(360.0f))) == 0 ||
+                        Math.Abs((int)(Math.Round(packet.Scene.level.cube.map.fDoorRotation % MathHelper.ToRadians(360.0f)))) == 6)
                     {
                         // SHow "Go to next floor" text
                         if (packet.Scene.level.cube.map.control[1].fAlpha < 0.1f)
@@ -264,7 +264,7 @@ namespace Syletix.Classes
                             // If the door does not have a lock, enter it
                             if (!packet.Scene.level.cube.map.bDoorHasLock && packet.Scene.level.classmate == null)
                             {
-                                Woohoo(ref packet);
+                                EnterDoor(ref packet);
                             }
                             else
                             {
@@ -272,7 +272,7 @@ namespace Syletix.Classes
                                 if (packet.Scene.level.cube.map.bDoorHasLock && bHasKey)
                                 {
                                     packet.Scene.level.cube.map.bDoorHasLock = false;
-                                    Woohoo(ref packet);
+                                    EnterDoor(ref packet);
                                 }
                                 else if (packet.Scene.level.classmate == null)
                                 {
@@ -285,7 +285,7 @@ namespace Syletix.Classes
                                 if (packet.Scene.level.classmate != null && bStuckWithClassmate)
                                 {
                                     packet.Scene.level.cube.map.bDoorHasLock = false;
-                                    Woohoo(ref packet);
+                                    EnterDoor(ref packet);
                                 }
                                 else
                                 {
@@ -303,7 +303,7 @@ namespace Syletix.Classes
             }
         }
 
-        private void Woohoo(ref GamePacket packet)
+        private void EnterDoor(ref GamePacket packet)
         {
             packet.Scene.level.iNextLevel = (int)packet.Scene.level.iLevel + 1;
             packet.Scene.level.bLevelFinished = true;
@@ -400,7 +400,7 @@ namespace Syletix.Classes
                     packet.Scene.level.cube.map.RotateMap(ref packet, ref iQuad, false, false, true);
 
                     // Update the offset to center the player in the middle of the spiral
-                    fTriggerOffset = (float)(384f / (float)(packet.Scene.level.cube.map.iHeight) / 256f) * 128f;
+                    fTriggerOffset = (384f / packet.Scene.level.cube.map.iHeight / 256f) * 128f;
 
                     // Rotate the player respectively
                     fTriggerAngle = (float)(Math.Atan2(v2Position.Y - fHalfMapSize, v2Position.X - fHalfMapSize));
@@ -446,7 +446,7 @@ namespace Syletix.Classes
                     packet.Scene.level.cube.map.RotateMap(ref packet, ref iQuad, true, false, true);
 
                     // Update the offset to center the player in the middle of the spiral
-                    fTriggerOffset = (float)(384f / (float)(packet.Scene.level.cube.map.iHeight) / 256f) * 128f;
+                    fTriggerOffset = (384f / packet.Scene.level.cube.map.iHeight / 256f) * 128f;
 
                     // Rotate the player respectively
                     fTriggerAngle = (float)(Math.Atan2(v2Position.Y - fHalfMapSize, v2Position.X - fHalfMapSize));
@@ -504,8 +504,8 @@ namespace Syletix.Classes
         // Update the powers of ten map positions from the actual position
         private void CheckMapPosition(ref GamePacket packet)
         {
-            iX = (int)(Math.Round((double)v2Position.X) / fMapSizeDivByTen);
-            iY = (int)(Math.Round((double)v2Position.Y) / fMapSizeDivByTen);
+            iX = (int)(Math.Round(v2Position.X) / fMapSizeDivByTen);
+            iY = (int)(Math.Round(v2Position.Y) / fMapSizeDivByTen);
             if (iY > SceneVariables.ROWS - 1) iY = SceneVariables.ROWS - 1;
             if (iX > SceneVariables.ROWS - 1) iX = SceneVariables.ROWS - 1;
         }
@@ -857,8 +857,7 @@ namespace Syletix.Classes
         // Update player visibility in quads near the edges
         private void UpdateAlternativePosition(ref GamePacket packet)
         {
-            float tmp = SceneVariables.SIZE / 10f;
-            if (v2Position.X > SceneVariables.SIZE - tmp)
+            if (v2Position.X > SceneVariables.SIZE - fMapSizeDivByTen)
             {
                 iAltQuad = iQuad + 1;
                 if (iAltQuad > 3)
@@ -869,7 +868,7 @@ namespace Syletix.Classes
                 v2AltPosition.X -= SceneVariables.SIZE;
                 fAltRotation = 0f;
             }
-            else if (v2Position.X < tmp)
+            else if (v2Position.X < fMapSizeDivByTen)
             {
                 iAltQuad = iQuad - 1;
                 if (iAltQuad < 0)
@@ -880,7 +879,7 @@ namespace Syletix.Classes
                 v2AltPosition.X += SceneVariables.SIZE;
                 fAltRotation = 0f;
             }
-            else if (v2Position.Y < tmp)
+            else if (v2Position.Y < fMapSizeDivByTen)
             {
                 iAltQuad = 4;
                 if (iQuad == 0)
