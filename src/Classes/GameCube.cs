@@ -41,10 +41,10 @@ namespace Syletix.Classes
         public float fRotationShift = 45f;
 
         // Misc Objects.
-        Matrix _m1;
-        Matrix _m2;
-        Matrix _m3;
-        Matrix _m4;
+        Matrix _mProjection;
+        Matrix _mView;
+        Matrix _mRotation;
+        Matrix _mTranslation;
         Matrix mR;
         Vector3 firstvec;
         Vector3 secondvec;
@@ -52,7 +52,7 @@ namespace Syletix.Classes
 
         public float fInsanityInversionScale = 1.0f;
 
-        Vector3 _v31 = Vector3.Up;
+        Vector3 _v3Up = Vector3.Up;
 
 
         #endregion
@@ -174,7 +174,7 @@ namespace Syletix.Classes
                         }
                     }
 
-                    map.clrObstacle[i].A = (byte)(map.fObstacleAlpha[i] * (float)255);
+                    map.clrObstacle[i].A = (byte)(map.fObstacleAlpha[i] * 255);
                 }
 
                 i++;
@@ -212,13 +212,13 @@ namespace Syletix.Classes
             {
                 BuildQuad(ref packet, quad[i].fRotation, false);
 
-                _v31 = Vector3.Up;
+                _v3Up = Vector3.Up;
 
                 // Setup the camera.
-                Matrix.CreatePerspectiveFieldOfView(packet.Scene.level.camera.fFieldOfView, packet.Scene.level.camera.fAspectRatio, 1.0f, packet.Scene.level.camera.fVisibility, out _m1);
-                Matrix.CreateLookAt(ref packet.Scene.level.camera.v3Position, ref packet.Scene.level.camera.v3Target, ref _v31, out _m2);
+                Matrix.CreatePerspectiveFieldOfView(packet.Scene.level.camera.fFieldOfView, packet.Scene.level.camera.fAspectRatio, 1.0f, packet.Scene.level.camera.fVisibility, out _mProjection);
+                Matrix.CreateLookAt(ref packet.Scene.level.camera.v3Position, ref packet.Scene.level.camera.v3Target, ref _v3Up, out _mView);
 
-                Matrix.CreateFromYawPitchRoll(quad[i].v3Rotation.Y, quad[i].v3Rotation.X, quad[i].v3Rotation.Z, out _m3);
+                Matrix.CreateFromYawPitchRoll(quad[i].v3Rotation.Y, quad[i].v3Rotation.X, quad[i].v3Rotation.Z, out _mRotation);
                 fRotationScale = ((packet.Scene.level.player.v2Position.X - 192f) / 192f) * 0.5f;
                 float scale = 1.0f - Math.Abs(fRotationScale);
 
@@ -239,14 +239,14 @@ namespace Syletix.Classes
                         mR = Matrix.CreateRotationX(fRotation * fRotationScale) * Matrix.CreateRotationZ((fRotation * scale) + fInsanity);
 
                 }
-                Matrix.CreateTranslation(ref quad[i].v3Position, out _m4);
+                Matrix.CreateTranslation(ref quad[i].v3Position, out _mTranslation);
 
                 
                 quadEffect.Begin();
 
-                quadEffect.View = _m2;
-                quadEffect.Projection = _m1;
-                quadEffect.World = _m3 * _m4 * mR;
+                quadEffect.View = _mView;
+                quadEffect.Projection = _mProjection;
+                quadEffect.World = _mRotation * _mTranslation * mR;
                 quadEffect.Texture = map.t2dMap[i];
                 quadEffect.LightingEnabled = true;
                 quadEffect.AmbientLightColor = packet.Scene.level.camera.v3Light;
@@ -355,16 +355,16 @@ namespace Syletix.Classes
 
         public void RotateUp(ref GamePacket packet)
         {
-            int _iRow1 = packet.Scene.level.player.iQuad - 1;
-            if (_iRow1 < 0)
-                _iRow1 = 3;
+            int _iLeft = packet.Scene.level.player.iQuad - 1;
+            if (_iLeft < 0)
+                _iLeft = 3;
 
-            int _iRow2 = packet.Scene.level.player.iQuad + 1;
-            if (_iRow2 > 3)
-                _iRow2 = 0;
+            int _iRight = packet.Scene.level.player.iQuad + 1;
+            if (_iRight > 3)
+                _iRight = 0;
 
-            map.RotateMap(ref packet, ref _iRow1, true, true, false);
-            map.RotateMap(ref packet, ref _iRow2, false, true, false);
+            map.RotateMap(ref packet, ref _iLeft, true, true, false);
+            map.RotateMap(ref packet, ref _iRight, false, true, false);
 
             int _iTopFlat = 4;
             int _iBottomFlat = 5;
@@ -373,8 +373,8 @@ namespace Syletix.Classes
             if (_iBack > 3)
                 _iBack -= 4;
 
-            uint[,] _bTemp = new uint[map.iHeight, map.iWidth];
-            float[,] _bTempF = new float[map.iHeight, map.iWidth];
+            uint[,] _iTempMap = new uint[map.iHeight, map.iWidth];
+            float[,] _fTempRotationMap = new float[map.iHeight, map.iWidth];
 
 
             if (packet.Scene.level.player.iQuad == 0)
@@ -388,17 +388,17 @@ namespace Syletix.Classes
                 {
                     for (int bb = 0; bb < map.iWidth; bb++)
                     {
-                        _bTemp[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
+                        _iTempMap[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
                         map.iMap[packet.Scene.level.player.iQuad, b, bb] = map.iMap[_iBottomFlat, b, bb];
                         map.iMap[_iBottomFlat, b, bb] = map.iMap[_iBack, b, bb];
                         map.iMap[_iBack, b, bb] = map.iMap[_iTopFlat, b, bb];
-                        map.iMap[_iTopFlat, b, bb] = _bTemp[b, bb];
+                        map.iMap[_iTopFlat, b, bb] = _iTempMap[b, bb];
 
-                        _bTempF[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
+                        _fTempRotationMap[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
                         map.fRotationMap[packet.Scene.level.player.iQuad, b, bb] = map.fRotationMap[_iBottomFlat, b, bb];
                         map.fRotationMap[_iBottomFlat, b, bb] = map.fRotationMap[_iBack, b, bb];
                         map.fRotationMap[_iBack, b, bb] = map.fRotationMap[_iTopFlat, b, bb];
-                        map.fRotationMap[_iTopFlat, b, bb] = _bTempF[b, bb];
+                        map.fRotationMap[_iTopFlat, b, bb] = _fTempRotationMap[b, bb];
 
                     }
                 }
@@ -480,17 +480,17 @@ namespace Syletix.Classes
                 {
                     for (int bb = 0; bb < map.iWidth; bb++)
                     {
-                        _bTemp[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
+                        _iTempMap[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
                         map.iMap[packet.Scene.level.player.iQuad, b, bb] = map.iMap[_iBottomFlat, b, bb];
                         map.iMap[_iBottomFlat, b, bb] = map.iMap[_iBack, b, bb];
                         map.iMap[_iBack, b, bb] = map.iMap[_iTopFlat, b, bb];
-                        map.iMap[_iTopFlat, b, bb] = _bTemp[b, bb];
+                        map.iMap[_iTopFlat, b, bb] = _iTempMap[b, bb];
 
-                        _bTempF[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
+                        _fTempRotationMap[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
                         map.fRotationMap[packet.Scene.level.player.iQuad, b, bb] = map.fRotationMap[_iBottomFlat, b, bb];
                         map.fRotationMap[_iBottomFlat, b, bb] = map.fRotationMap[_iBack, b, bb];
                         map.fRotationMap[_iBack, b, bb] = map.fRotationMap[_iTopFlat, b, bb];
-                        map.fRotationMap[_iTopFlat, b, bb] = _bTempF[b, bb];
+                        map.fRotationMap[_iTopFlat, b, bb] = _fTempRotationMap[b, bb];
 
                     }
                 }
@@ -551,7 +551,7 @@ namespace Syletix.Classes
                     map.RotateDoor(ref packet, true);
                     map.iDoorQuad = packet.Scene.level.player.iQuad;
                 }
-                else if (map.iDoorQuad == _iRow2)
+                else if (map.iDoorQuad == _iRight)
                 {
                     map.RotateDoor(ref packet, false);
                 }
@@ -576,17 +576,17 @@ namespace Syletix.Classes
                 {
                     for (int bb = 0; bb < map.iWidth; bb++)
                     {
-                        _bTemp[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
+                        _iTempMap[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
                         map.iMap[packet.Scene.level.player.iQuad, b, bb] = map.iMap[_iBottomFlat, b, bb];
                         map.iMap[_iBottomFlat, b, bb] = map.iMap[_iBack, b, bb];
                         map.iMap[_iBack, b, bb] = map.iMap[_iTopFlat, b, bb];
-                        map.iMap[_iTopFlat, b, bb] = _bTemp[b, bb];
+                        map.iMap[_iTopFlat, b, bb] = _iTempMap[b, bb];
 
-                        _bTempF[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
+                        _fTempRotationMap[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
                         map.fRotationMap[packet.Scene.level.player.iQuad, b, bb] = map.fRotationMap[_iBottomFlat, b, bb];
                         map.fRotationMap[_iBottomFlat, b, bb] = map.fRotationMap[_iBack, b, bb];
                         map.fRotationMap[_iBack, b, bb] = map.fRotationMap[_iTopFlat, b, bb];
-                        map.fRotationMap[_iTopFlat, b, bb] = _bTempF[b, bb];
+                        map.fRotationMap[_iTopFlat, b, bb] = _fTempRotationMap[b, bb];
 
                     }
                 }
@@ -664,17 +664,17 @@ namespace Syletix.Classes
                 {
                     for (int bb = 0; bb < map.iWidth; bb++)
                     {
-                        _bTemp[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
+                        _iTempMap[b, bb] = map.iMap[packet.Scene.level.player.iQuad, b, bb];
                         map.iMap[packet.Scene.level.player.iQuad, b, bb] = map.iMap[_iBottomFlat, b, bb];
                         map.iMap[_iBottomFlat, b, bb] = map.iMap[_iBack, b, bb];
                         map.iMap[_iBack, b, bb] = map.iMap[_iTopFlat, b, bb];
-                        map.iMap[_iTopFlat, b, bb] = _bTemp[b, bb];
+                        map.iMap[_iTopFlat, b, bb] = _iTempMap[b, bb];
 
-                        _bTempF[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
+                        _fTempRotationMap[b, bb] = map.fRotationMap[packet.Scene.level.player.iQuad, b, bb];
                         map.fRotationMap[packet.Scene.level.player.iQuad, b, bb] = map.fRotationMap[_iBottomFlat, b, bb];
                         map.fRotationMap[_iBottomFlat, b, bb] = map.fRotationMap[_iBack, b, bb];
                         map.fRotationMap[_iBack, b, bb] = map.fRotationMap[_iTopFlat, b, bb];
-                        map.fRotationMap[_iTopFlat, b, bb] = _bTempF[b, bb];
+                        map.fRotationMap[_iTopFlat, b, bb] = _fTempRotationMap[b, bb];
 
                     }
                 }
