@@ -320,12 +320,12 @@ namespace Syletix
 
             for (uint i = 0; i < 3; ++i)
             {   menu.t2dLight[i] = packet.Content.Load<Texture2D>("Textures//title_light_left-" + i);
-                menu.fLightAlpha[i] = (float)Math.Sin((double)menu.fStep + Math.PI / 3);
+                menu.fLightAlpha[i] = (float)Math.Sin(menu.fStep + Math.PI / 3);
                 menu.clrLight[i] = Color.White;
                 menu.clrLight[i].A = (byte)(255f * menu.fLightAlpha[i]);
 
                 menu.t2dLightRight[i] = packet.Content.Load<Texture2D>("Textures//title_light_right-" + i);
-                menu.fLightRightAlpha[i] = (float)Math.Sin((double)menu.fStep + Math.PI / 3);
+                menu.fLightRightAlpha[i] = (float)Math.Sin(menu.fStep + Math.PI / 3);
                 menu.clrLightRight[i] = Color.White;
                 menu.clrLightRight[i].A = (byte)(255f * menu.fLightRightAlpha[i]);
             }
@@ -356,7 +356,7 @@ namespace Syletix
             this.menu.fMenuSpacing = 32f;
             this.menu.v2OptionPosition = new Vector2[3];
             for (uint i = 0; i < 3; ++i)
-            {   this.menu.v2OptionPosition[i] = new Vector2(160, (300f + ((float)i * this.menu.fMenuSpacing)));
+            {   this.menu.v2OptionPosition[i] = new Vector2(160, (300f + (i * this.menu.fMenuSpacing)));
             }
         }
 
@@ -436,8 +436,8 @@ namespace Syletix
 
             // bobble title
             menu.fTitleStep += 0.005f;
-            this.menu.v2TitlePosition.Y += (float)Math.Sin((double)menu.fTitleStep) * 0.05f;
-            this.menu.v2TitleNightmarePosition.Y += (float)Math.Sin((double)(menu.fTitleStep + 0.25f)) * 0.06f;
+            this.menu.v2TitlePosition.Y += (float)Math.Sin(menu.fTitleStep) * 0.05f;
+            this.menu.v2TitleNightmarePosition.Y += (float)Math.Sin(menu.fTitleStep + 0.25f) * 0.06f;
 
 
             // check for whether up is requested
@@ -1523,7 +1523,7 @@ namespace Syletix
             }
 
             for (uint i = 0; i < 3; ++i)
-            {   this.menu.fLightAlpha[i] = 64f + (float)Math.Sin((double)(menu.fStep * (4f * (float)i))) * 64f;
+            {   this.menu.fLightAlpha[i] = 64f + (float)Math.Sin(menu.fStep * (4f * i)) * 64f;
                 if (this.menu.fLightAlpha[i] < FROM_TITLE_OFFSET)
                 {   this.menu.fLightAlpha[i] = FROM_TITLE_OFFSET;
                 }
@@ -1534,7 +1534,7 @@ namespace Syletix
 
                 this.menu.clrLight[i].A = (byte)this.menu.fLightAlpha[i];
 
-                this.menu.fLightRightAlpha[i] = 64f + (float)Math.Sin((double)(menu.fStep * (3f * (float)i))) * 64f;
+                this.menu.fLightRightAlpha[i] = 64f + (float)Math.Sin(menu.fStep * (3f * i)) * 64f;
                 if (this.menu.fLightRightAlpha[i] < FROM_TITLE_OFFSET)
                 {   this.menu.fLightRightAlpha[i] = FROM_TITLE_OFFSET;
                 }
@@ -1555,7 +1555,7 @@ namespace Syletix
 
             this.menu.v2OptionPosition = new Vector2[3];
             for (uint i = 0; i < 3; ++i)
-            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
             }
 
             this.menu.bScroll = false;
@@ -1607,9 +1607,9 @@ namespace Syletix
                     this.menu.sScoreColumnThree[i] = string.Empty;
                 }
 
-                this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
-                this.menu.v2ScoreColumnTwoPosition[i] = new Vector2(160f + 150f, 300f + ((float)i * this.menu.fMenuSpacing));
-                this.menu.v2ScoreColumnThreePosition[i] = new Vector2(160f + 350f, 300f + ((float)i * this.menu.fMenuSpacing));
+                this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
+                this.menu.v2ScoreColumnTwoPosition[i] = new Vector2(160f + 150f, 300f + (i * this.menu.fMenuSpacing));
+                this.menu.v2ScoreColumnThreePosition[i] = new Vector2(160f + 350f, 300f + (i * this.menu.fMenuSpacing));
             }
 
             this.menu.bScroll = true;
@@ -1677,7 +1677,7 @@ namespace Syletix
 
             this.menu.v2OptionPosition = new Vector2[5];
             for (uint i = 0; i < 5; ++i)
-            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
             }
 
             this.menu.bScroll = false;
@@ -1701,7 +1701,7 @@ namespace Syletix
 
             this.menu.v2OptionPosition = new Vector2[3];
             for (uint i = 0; i < 2; ++i)
-            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
             }
 
             this.menu.bScroll = false;
@@ -1826,7 +1826,7 @@ namespace Syletix
             // build up position list
             this.menu.v2OptionPosition = new Vector2[5];
             for (uint i = 0; i < 5; ++i)
-            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+            {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
             }
 
             this.menu.bScroll = false;
@@ -2035,7 +2035,7 @@ namespace Syletix
             {   if (level.bLevelSuccess)
                 {   if (nextType != SceneType.STATS)
                     {   packet.Stats.fTime = (float)(packet.TotalMS() - packet.Scene.level.dStartTime - packet.Scene.level.dPauseTime) / 1000f;
-                        packet.Stats.fTurns = (float)this.level.iTurns;
+                        packet.Stats.fTurns = this.level.iTurns;
                         this.sNextFile = Convert.ToString(this.level.iNextLevel);
                         this.nextType = SceneType.STATS;
                     }
@@ -2159,12 +2159,12 @@ namespace Syletix
         }
 
         private void ComputeScores(ref GamePacket packet)
-        {   packet.Stats.fTimeScore = (float)(Math.Round((double)packet.Stats.fTargetTime, 2) - Math.Round((double)packet.Stats.fTime, 2)) * 100f;
+        {   packet.Stats.fTimeScore = (float)(Math.Round(packet.Stats.fTargetTime, 2) - Math.Round(packet.Stats.fTime, 2)) * 100f;
             if (packet.Stats.fTimeScore < 0)
             {   packet.Stats.fTimeScore = 0f;
             }
 
-            packet.Stats.fTurnScore = ((float)packet.Stats.iTargetTurns + 1f - packet.Stats.fTurns) * 1000f;
+            packet.Stats.fTurnScore = (packet.Stats.iTargetTurns + 1f - packet.Stats.fTurns) * 1000f;
             if (packet.Stats.fTurnScore < 0)
             {   packet.Stats.fTurnScore = 0f;
             }
@@ -2177,7 +2177,7 @@ namespace Syletix
             this.stats.sTitle = new string[4];
             this.stats.sTitle[0] = packet.LocalizedText.Strings[(int)GameString.STATS_TIME] + ": " + Math.Round(packet.Stats.fTime);
             this.stats.sTitle[1] = packet.LocalizedText.Strings[(int)GameString.STATS_TURNS] + ": " + packet.Stats.fTurns;
-            this.stats.sTitle[2] = packet.LocalizedText.Strings[(int)GameString.STATS_SCORE] + ": " + Math.Round((double)packet.Stats.fTotalScore);
+            this.stats.sTitle[2] = packet.LocalizedText.Strings[(int)GameString.STATS_SCORE] + ": " + Math.Round(packet.Stats.fTotalScore);
             this.stats.sTitle[3] = packet.LocalizedText.Strings[(int)GameString.STATS_CONTINUE];
         }
 
@@ -2224,27 +2224,27 @@ namespace Syletix
         private void LoadRightText(ref GamePacket packet, uint iLevel)
         {   this.stats.sTextRight = new string[3];
             if (packet.GameData.data.fBestTime[iLevel - 1] != null)
-            {   this.stats.sTextRight[0] = Math.Round((double)packet.Stats.fTargetTime) + "\n"
+            {   this.stats.sTextRight[0] = Math.Round(packet.Stats.fTargetTime) + "\n"
                                          + Math.Round((double)packet.GameData.data.fBestTime[iLevel - 1], 2) + "\n"
-                                         + Math.Round((double)packet.Stats.fTimeScore) + "\n"
-                                         + Math.Round((double)packet.GameData.data.fTimeScore[iLevel - 1]);
+                                         + Math.Round(packet.Stats.fTimeScore) + "\n"
+                                         + Math.Round(packet.GameData.data.fTimeScore[iLevel - 1]);
             }
 
             else
-            {   this.stats.sTextRight[0] = Math.Round((double)packet.Stats.fTargetTime) + "\n"
-                                         + Math.Round((double)packet.Stats.fTimeScore);
+            {   this.stats.sTextRight[0] = Math.Round(packet.Stats.fTargetTime) + "\n"
+                                         + Math.Round(packet.Stats.fTimeScore);
             }
 
             if (packet.GameData.data.fLeastTurns[Convert.ToUInt16(this.sNextFile) - 1] != null)
             {   this.stats.sTextRight[1] = packet.Stats.iTargetTurns + "\n"
                                          + (int)packet.GameData.data.fLeastTurns[Convert.ToUInt16(this.sNextFile) - 1] + "\n"
-                                         + Math.Round((double)packet.Stats.fTurnScore) + "\n" 
-                                         + Math.Round((double)packet.GameData.data.fTurnScore[iLevel - 1]);
+                                         + Math.Round(packet.Stats.fTurnScore) + "\n" 
+                                         + Math.Round(packet.GameData.data.fTurnScore[iLevel - 1]);
             }
 
             else
             {   this.stats.sTextRight[1] = packet.Stats.iTargetTurns + "\n"
-                                         + Math.Round((double)packet.Stats.fTurnScore, 0);
+                                         + Math.Round(packet.Stats.fTurnScore, 0);
             }
 
             this.stats.sTextRight[2] = string.Empty;
@@ -2796,7 +2796,7 @@ namespace Syletix
                 {   this.menu.sOptions = txtIn.ToArray();
                     this.menu.v2OptionPosition = new Vector2[txtIn.Count];
                     for (int i = 0; i < txtIn.Count; ++i)
-                    {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+                    {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
                     }
                 }
             }
@@ -2851,7 +2851,7 @@ namespace Syletix
 
                         this.menu.v2OptionPosition = new Vector2[txtIn.Count];
                         for (uint i = 0; i < txtIn.Count; ++i)
-                        {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+                        {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
                         }
 
                         // no scrolling required, most likely
@@ -2894,7 +2894,7 @@ namespace Syletix
                         this.menu.sOptions[1] = string.Empty;
                         this.menu.v2OptionPosition = new Vector2[2];
                         for (uint i = 0; i < 2; ++i)
-                        {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+                        {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
                         }
 
                         this.menu.iSelected = -1;
@@ -2989,7 +2989,7 @@ namespace Syletix
                         this.menu.sOptions[1] = string.Empty;
                         this.menu.v2OptionPosition = new Vector2[2];
                         for (uint i = 0; i < 2; ++i)
-                        {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+                        {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
                         }
 
                         this.menu.iSelected = -1;
@@ -3089,7 +3089,7 @@ namespace Syletix
                     this.menu.sOptions[1] = string.Empty;
                     this.menu.v2OptionPosition = new Vector2[2];
                     for (uint i = 0; i < 2; ++i)
-                    {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+                    {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
                     }
 
                     this.menu.iSelected = 1;
@@ -3209,7 +3209,7 @@ namespace Syletix
                     this.menu.sOptions[1] = string.Empty;
                     this.menu.v2OptionPosition = new Vector2[2];
                     for (uint i = 0; i < 2; ++i)
-                    {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + ((float)i * this.menu.fMenuSpacing));
+                    {   this.menu.v2OptionPosition[i] = new Vector2(160f, 300f + (i * this.menu.fMenuSpacing));
                     }
 
                     this.menu.iSelected = 1;
