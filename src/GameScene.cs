@@ -143,7 +143,7 @@ namespace Syletix
 
                 case SceneState.IDLE:
                 fAlpha *= 0.95f;
-                if (fAlpha < SPIDER_VOLUME_INCR)
+                if (fAlpha < 0.01f)
                 {   fAlpha = 0f;
                 }
 
@@ -1411,7 +1411,7 @@ namespace Syletix
         private void MenuStateFadingOut(ref GamePacket packet)
         {   // slip into the next menu
             this.menu.fFontAlpha *= 0.90f;
-            if (this.menu.fFontAlpha < SPIDER_VOLUME_INCR)
+            if (this.menu.fFontAlpha < 0.01f)
             {   this.menu.fFontAlpha = 0f;
                 this.menu.state = MenuState.FADING_IN;
 
@@ -1524,8 +1524,8 @@ namespace Syletix
 
             for (uint i = 0; i < 3; ++i)
             {   this.menu.fLightAlpha[i] = 64f + (float)Math.Sin(menu.fStep * (4f * i)) * 64f;
-                if (this.menu.fLightAlpha[i] < FROM_TITLE_OFFSET)
-                {   this.menu.fLightAlpha[i] = FROM_TITLE_OFFSET;
+                if (this.menu.fLightAlpha[i] < 10f)
+                {   this.menu.fLightAlpha[i] = 10f;
                 }
 
                 if (this.menu.fLightAlpha[i] > 245f)
@@ -1535,8 +1535,8 @@ namespace Syletix
                 this.menu.clrLight[i].A = (byte)this.menu.fLightAlpha[i];
 
                 this.menu.fLightRightAlpha[i] = 64f + (float)Math.Sin(menu.fStep * (3f * i)) * 64f;
-                if (this.menu.fLightRightAlpha[i] < FROM_TITLE_OFFSET)
-                {   this.menu.fLightRightAlpha[i] = FROM_TITLE_OFFSET;
+                if (this.menu.fLightRightAlpha[i] < 10f)
+                {   this.menu.fLightRightAlpha[i] = 10f;
                 }
 
                 if (this.menu.fLightRightAlpha[i] > 245f)
@@ -2627,7 +2627,7 @@ namespace Syletix
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 30 && this.cutscene.iCaption == 4)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_05], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_05], 5000);
                     ++this.cutscene.iCaption;
                 }
 
@@ -2647,12 +2647,12 @@ namespace Syletix
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 48 && this.cutscene.iCaption == 8)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_09], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_09], 5000);
                     ++this.cutscene.iCaption;
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 54 && this.cutscene.iCaption == 9)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_10], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.INTRO_10], 5000);
                     ++this.cutscene.iCaption;
                 }
 
@@ -2684,7 +2684,7 @@ namespace Syletix
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 14 && this.cutscene.iCaption == 1)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_02], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_02], 5000);
                     ++this.cutscene.iCaption;
                 }
 
@@ -2699,7 +2699,7 @@ namespace Syletix
                 }
 
                 if (this.cutscene.player.PlayPosition.Seconds > 33 && this.cutscene.iCaption == 4)
-                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_05], LOGO_TIMER);
+                {   this.ShowCaption(ref packet, packet.LocalizedText.Strings[(int)GameString.CONCLUSION_05], 5000);
                     ++this.cutscene.iCaption;
                 }
 
