@@ -122,9 +122,9 @@ namespace Syletix.Classes
 				AssembleTexture(ref packet, i);
 			}
 
-			fTileScale = 384.0f / (float)iHeight;
-			fTileScaleOpt = (float)384 / (float)iWidth / 64;
-			fTileOffset = 192.0f / (float)iWidth;
+			fTileScale = 384.0f / iHeight;
+			fTileScaleOpt = 384f / iWidth / 64;
+			fTileOffset = 192.0f / iWidth;
 			fPlayerScale = 0.75f;
 
 			for (uint i = 0; i < 6; i++) fObstacleAlpha[i] = 1.0f;
@@ -132,7 +132,7 @@ namespace Syletix.Classes
 
 			for (uint i = 0; i < 6; i++) iOriginalID[i] = i;
 
-			v2LockOrigin.X = (0.5f * (float)t2dLock.Width);
+			v2LockOrigin.X = (0.5f * t2dLock.Width);
 			v2LockOrigin.Y = 40.0f;
 		}
 
@@ -144,25 +144,25 @@ namespace Syletix.Classes
 		private void LoadControlIcons(ref GamePacket packet)
 		{
 			control[0].t2dImage = packet.Content.Load<Texture2D>("Textures//a");
-			control[0].v2Origin = new Vector2((float)(control[0].t2dImage.Width / 2), (float)(control[0].t2dImage.Height / 2));
+			control[0].v2Origin = new Vector2(control[0].t2dImage.Width / 2, control[0].t2dImage.Height / 2);
 			control[0].fAlpha = 0.0f;
 			control[0].clr = Color.White;
 			control[0].clr.A = (byte)(control[0].fAlpha * 255);
 
 			control[1].t2dImage = packet.Content.Load<Texture2D>("Textures//x");
-			control[1].v2Origin = new Vector2((float)(control[1].t2dImage.Width / 2), (float)(control[1].t2dImage.Height / 2));
+			control[1].v2Origin = new Vector2(control[1].t2dImage.Width / 2, control[1].t2dImage.Height / 2);
 			control[1].fAlpha = 0.0f;
 			control[1].clr = Color.White;
 			control[1].clr.A = (byte)(control[1].fAlpha * 255);
 
 			control[2].t2dImage = packet.Content.Load<Texture2D>("Textures//q");
-			control[2].v2Origin = new Vector2((float)(control[2].t2dImage.Width / 2), (float)(control[2].t2dImage.Height / 2));
+			control[2].v2Origin = new Vector2(control[2].t2dImage.Width / 2, control[2].t2dImage.Height / 2);
 			control[2].fAlpha = 0.0f;
 			control[2].clr = Color.White;
 			control[2].clr.A = (byte)(control[2].fAlpha * 255);
 
 			control[3].t2dImage = packet.Content.Load<Texture2D>("Textures//rt");
-			control[3].v2Origin = new Vector2((float)(control[3].t2dImage.Width / 2), (float)(control[3].t2dImage.Height / 2));
+			control[3].v2Origin = new Vector2(control[3].t2dImage.Width / 2, control[3].t2dImage.Height / 2);
 			control[3].fAlpha = 0.0f;
 			control[3].clr = Color.White;
 			control[3].clr.A = (byte)(control[3].fAlpha * 255);
@@ -283,16 +283,14 @@ namespace Syletix.Classes
 
 							case "PushBlock":
 								{
-									PushBlock pushblock_tmp = new PushBlock(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * 384, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * 384);
-									pushblock.Add(pushblock_tmp);
+									pushblock.Add(new PushBlock(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * 384, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * 384));
 
 									break;
 								}
 
 							case "Spider":
 								{
-									Spider spider_tmp = new Spider(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * 384, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * 384);
-									spider.Add(spider_tmp);
+									spider.Add(new Spider(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * 384, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * 384));
 									packet.Audio.SpiderVolume(ref packet, 0.0f);
 									packet.Audio.PlaySpider(ref packet);
 
@@ -371,7 +369,7 @@ namespace Syletix.Classes
 											}
 									}
 
-									if (bHint) v2HintPosition = new Vector2(400 - (float)font_hint.MeasureString(sHint).X / 2, 600 + (float)font_hint.MeasureString(sHint).Y / 2 + 20);
+									if (bHint) v2HintPosition = new Vector2(400 - font_hint.MeasureString(sHint).X / 2, 600 + font_hint.MeasureString(sHint).Y / 2 + 20);
 
 									break;
 								}
@@ -422,7 +420,7 @@ namespace Syletix.Classes
 
 			// Calculate background texture offset
 			v2BackgroundOrigin = new Vector2((float)t2dBackground[0].Width / 2, (float)t2dBackground[0].Height / 2);
-			fBackgroundScale = (float)384 / (float)t2dBackground[0].Width;
+			fBackgroundScale = 384f / t2dBackground[0].Width;
 		}
 
 		private void LoadMapFace(ref GamePacket packet, ref XmlTextReader xml, int i)
@@ -593,7 +591,7 @@ namespace Syletix.Classes
 					if (packet.Scene.level.pushblocks[j].iQuad == i)
 					{
 						if (packet.Scene.level.pushblocks[j].bActive)
-							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position + v2ShadowOrigin, r, clrAlpha, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((384.0f / (float)iWidth) / (float)t2dTexture[1].Width), SpriteEffects.None, 1.0f);
+							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position + v2ShadowOrigin, r, clrAlpha, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((384.0f / iWidth) / t2dTexture[1].Width), SpriteEffects.None, 1.0f);
 					}
 				}
 
@@ -685,7 +683,7 @@ namespace Syletix.Classes
 					if (packet.Scene.level.pushblocks[j].iQuad == i)
 					{
 						if (packet.Scene.level.pushblocks[j].bActive)
-							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position, r, Color.White, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((384.0f / (float)iWidth) / (float)t2dTexture[1].Width), SpriteEffects.None, 1.0f);
+							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position, r, Color.White, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((384.0f / iWidth) / t2dTexture[1].Width), SpriteEffects.None, 1.0f);
 					}
 				}
 
@@ -854,7 +852,6 @@ namespace Syletix.Classes
 					if (packet.Scene.level.pushblocks[i].iQuad == iQuad)
 					{
 						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / (float)packet.Scene.level.cube.map.iHeight) / 256);
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.pushblocks[i].v2Position.Y - fOriginOffset), (packet.Scene.level.pushblocks[i].v2Position.X - fOriginOffset)));
@@ -877,7 +874,6 @@ namespace Syletix.Classes
 					if (packet.Scene.level.pushblocks[i].iQuad == iQuad)
 					{
 						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / (float)packet.Scene.level.cube.map.iHeight) / 256);
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.pushblocks[i].v2Position.Y - fOriginOffset), (packet.Scene.level.pushblocks[i].v2Position.X - fOriginOffset)));
@@ -904,7 +900,7 @@ namespace Syletix.Classes
 					if (packet.Scene.level.classmate.iQuad == iQuad)
 					{
 						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / (float)packet.Scene.level.cube.map.iHeight) / 256) * 128;
+						float fSize = ((384.0f / packet.Scene.level.cube.map.iHeight) / 256) * 128;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.classmate.v2Position.Y - fOriginOffset), (packet.Scene.level.classmate.v2Position.X - fOriginOffset)));
@@ -923,7 +919,7 @@ namespace Syletix.Classes
 					if (packet.Scene.level.classmate.iQuad == iQuad)
 					{
 						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / (float)packet.Scene.level.cube.map.iHeight) / 256) * 128;
+						float fSize = ((384.0f / packet.Scene.level.cube.map.iHeight) / 256) * 128;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.classmate.v2Position.Y - fOriginOffset), (packet.Scene.level.classmate.v2Position.X - fOriginOffset)));
@@ -946,7 +942,6 @@ namespace Syletix.Classes
 					if (packet.Scene.level.spiders[i].iQuad == iQuad)
 					{
 						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / (float)packet.Scene.level.cube.map.iHeight) / 256);
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.spiders[i].v2Position.Y - fOriginOffset), (packet.Scene.level.spiders[i].v2Position.X - fOriginOffset)));
@@ -979,7 +974,6 @@ namespace Syletix.Classes
 					if (packet.Scene.level.spiders[i].iQuad == iQuad)
 					{
 						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / (float)packet.Scene.level.cube.map.iHeight) / 256);
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.spiders[i].v2Position.Y - fOriginOffset), (packet.Scene.level.spiders[i].v2Position.X - fOriginOffset)));
