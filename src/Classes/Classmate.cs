@@ -234,11 +234,11 @@ namespace Syletix.Classes
 
             if (v2Position.X > 256)
             {
-                v2AltPosition.X -= 384;
+                v2AltPosition.X -= GameInfo.MAP_SIZE;
             }
             else
             {
-                v2AltPosition.X += 384;
+                v2AltPosition.X += GameInfo.MAP_SIZE;
             }
         }
 
@@ -396,7 +396,7 @@ namespace Syletix.Classes
                         CheckQuad(ref packet);
                         CheckMapPosition(ref packet);
                     }
-                    if (v2Position.Y > 384)
+                    if (v2Position.Y > GameInfo.MAP_SIZE)
                     {
                         v2Position.Y = 382.5f;
                         bCanJump = true;
@@ -423,13 +423,13 @@ namespace Syletix.Classes
                 }
 
                 v2AltPosition = v2Position;
-                v2AltPosition.X -= 384.0f;
+                v2AltPosition.X -= GameInfo.MAP_SIZE;
                 fAltRotation = 0.0f;
             }
             else
             {
                 //! ALTERNATE LEFT-SIDE
-                if (v2Position.X < 38.4f)
+                if (v2Position.X < fMapSizeDivByTen)
                 {
                     iAltQuad = iQuad - 1;
                     if (iAltQuad < 0)
@@ -438,19 +438,19 @@ namespace Syletix.Classes
                     }
 
                     v2AltPosition = v2Position;
-                    v2AltPosition.X += 384.0f;
+                    v2AltPosition.X += GameInfo.MAP_SIZE;
                     fAltRotation = 0.0f;
                 }
                 else
                 {
                     //! ALTERNATE CORNER
-                    if (v2Position.Y < 38.4f)
+                    if (v2Position.Y < fMapSizeDivByTen)
                     {
                         iAltQuad = 4;
                         if (iQuad == 0)
                         {
                             v2AltPosition = v2Position;
-                            v2AltPosition.Y = v2Position.Y + 384.0f;
+                            v2AltPosition.Y = v2Position.Y + GameInfo.MAP_SIZE;
 
                             fAltRotation = MathHelper.ToRadians(0);
                             // 0 degrees
@@ -460,8 +460,8 @@ namespace Syletix.Classes
                             if (iQuad == 1)
                             {
                                 v2AltPosition = v2Position;
-                                v2AltPosition.X = 384.0f + v2Position.Y;
-                                v2AltPosition.Y = 384.0f - v2Position.X;
+                                v2AltPosition.X = GameInfo.MAP_SIZE + v2Position.Y;
+                                v2AltPosition.Y = GameInfo.MAP_SIZE - v2Position.X;
                                 fAltRotation = MathHelper.ToRadians(-90);
                                 // -90 degrees
                             }
@@ -470,8 +470,8 @@ namespace Syletix.Classes
                                 if (iQuad == 2)
                                 {
                                     v2AltPosition = v2Position;
-                                    v2AltPosition.X = 384.0f - v2Position.X;
-                                    v2AltPosition.Y = -384.0f + (384.0f - v2Position.Y);
+                                    v2AltPosition.X = GameInfo.MAP_SIZE - v2Position.X;
+                                    v2AltPosition.Y = -GameInfo.MAP_SIZE + (GameInfo.MAP_SIZE - v2Position.Y);
                                     fAltRotation = MathHelper.ToRadians(180);
                                     // 180 degrees
                                 }
@@ -480,7 +480,7 @@ namespace Syletix.Classes
                                     if (iQuad == 3)
                                     {
                                         v2AltPosition = v2Position;
-                                        v2AltPosition.X = -384.0f + (384.0f - v2Position.Y);
+                                        v2AltPosition.X = -GameInfo.MAP_SIZE + (GameInfo.MAP_SIZE - v2Position.Y);
                                         v2AltPosition.Y = v2Position.X;
                                         fAltRotation = MathHelper.ToRadians(90);
                                         // 90 degrees

@@ -122,8 +122,8 @@ namespace Syletix.Classes
 				AssembleTexture(ref packet, i);
 			}
 
-			fTileScale = 384.0f / iHeight;
-			fTileScaleOpt = 384f / iWidth / 64;
+			fTileScale = GameInfo.MAP_SIZE / iHeight;
+			fTileScaleOpt = GameInfo.MAP_SIZE / iWidth / 64;
 			fTileOffset = 192.0f / iWidth;
 			fPlayerScale = 0.75f;
 
@@ -273,7 +273,7 @@ namespace Syletix.Classes
 									t2dLock = packet.Content.Load<Texture2D>("Textures//lock");
 
 									iDoorQuad = Convert.ToInt16(xml.GetAttribute("Face"));
-									v2DoorPosition = new Vector2((float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * 384, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * 384);
+									v2DoorPosition = new Vector2((float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * GameInfo.MAP_SIZE, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * GameInfo.MAP_SIZE);
 									fDoorRotation = MathHelper.ToRadians((float)Convert.ToDouble(xml.GetAttribute("Rotation"), CultureInfo.InvariantCulture));
 									bDoorHasLock = Convert.ToBoolean(xml.GetAttribute("Locked"));
 									fInitialLockRotation = (float)Convert.ToDouble(xml.GetAttribute("Rotation"), CultureInfo.InvariantCulture);
@@ -283,14 +283,14 @@ namespace Syletix.Classes
 
 							case "PushBlock":
 								{
-									pushblock.Add(new PushBlock(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * 384, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * 384));
+									pushblock.Add(new PushBlock(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * GameInfo.MAP_SIZE, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * GameInfo.MAP_SIZE));
 
 									break;
 								}
 
 							case "Spider":
 								{
-									spider.Add(new Spider(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * 384, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * 384));
+									spider.Add(new Spider(ref packet, Convert.ToInt16(xml.GetAttribute("Face")), (float)Convert.ToDouble(xml.GetAttribute("X"), CultureInfo.InvariantCulture) / 512 * GameInfo.MAP_SIZE, (float)Convert.ToDouble(xml.GetAttribute("Y"), CultureInfo.InvariantCulture) / 512 * GameInfo.MAP_SIZE));
 									packet.Audio.SpiderVolume(ref packet, 0.0f);
 									packet.Audio.PlaySpider(ref packet);
 
@@ -420,7 +420,7 @@ namespace Syletix.Classes
 
 			// Calculate background texture offset
 			v2BackgroundOrigin = new Vector2((float)t2dBackground[0].Width / 2, (float)t2dBackground[0].Height / 2);
-			fBackgroundScale = 384f / t2dBackground[0].Width;
+			fBackgroundScale = GameInfo.MAP_SIZE / t2dBackground[0].Width;
 		}
 
 		private void LoadMapFace(ref GamePacket packet, ref XmlTextReader xml, int i)
@@ -591,7 +591,7 @@ namespace Syletix.Classes
 					if (packet.Scene.level.pushblocks[j].iQuad == i)
 					{
 						if (packet.Scene.level.pushblocks[j].bActive)
-							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position + v2ShadowOrigin, r, clrAlpha, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((384.0f / iWidth) / t2dTexture[1].Width), SpriteEffects.None, 1.0f);
+							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position + v2ShadowOrigin, r, clrAlpha, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((GameInfo.MAP_SIZE / iWidth) / t2dTexture[1].Width), SpriteEffects.None, 1.0f);
 					}
 				}
 
@@ -683,7 +683,7 @@ namespace Syletix.Classes
 					if (packet.Scene.level.pushblocks[j].iQuad == i)
 					{
 						if (packet.Scene.level.pushblocks[j].bActive)
-							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position, r, Color.White, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((384.0f / iWidth) / t2dTexture[1].Width), SpriteEffects.None, 1.0f);
+							packet.SpriteBatch.Draw(packet.Scene.level.pushblocks[j].t2dImage, packet.Scene.level.pushblocks[j].v2Position, r, Color.White, packet.Scene.level.pushblocks[j].fRotation, packet.Scene.level.pushblocks[j].v2Origin, ((GameInfo.MAP_SIZE / iWidth) / t2dTexture[1].Width), SpriteEffects.None, 1.0f);
 					}
 				}
 
@@ -815,7 +815,7 @@ namespace Syletix.Classes
 
 			if (!bCCW)
 			{
-				fOriginOffset = 384 / 2;
+				fOriginOffset = GameInfo.MAP_SIZE / 2;
 
 				fDoorRotationRadians = (float)(Math.Atan2((v2DoorPosition.Y - fOriginOffset), (v2DoorPosition.X - fOriginOffset)));
 
@@ -829,7 +829,7 @@ namespace Syletix.Classes
 			}
 			else
 			{
-				fOriginOffset = 384 / 2;
+				fOriginOffset = GameInfo.MAP_SIZE / 2;
 
 				fDoorRotationRadians = (float)(Math.Atan2((v2DoorPosition.Y - fOriginOffset), (v2DoorPosition.X - fOriginOffset)));
 
@@ -851,7 +851,7 @@ namespace Syletix.Classes
 				{
 					if (packet.Scene.level.pushblocks[i].iQuad == iQuad)
 					{
-						float fOriginOffset = 384 / 2;
+						float fOriginOffset = GameInfo.MAP_SIZE / 2;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.pushblocks[i].v2Position.Y - fOriginOffset), (packet.Scene.level.pushblocks[i].v2Position.X - fOriginOffset)));
@@ -873,7 +873,7 @@ namespace Syletix.Classes
 				{
 					if (packet.Scene.level.pushblocks[i].iQuad == iQuad)
 					{
-						float fOriginOffset = 384 / 2;
+						float fOriginOffset = GameInfo.MAP_SIZE / 2;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.pushblocks[i].v2Position.Y - fOriginOffset), (packet.Scene.level.pushblocks[i].v2Position.X - fOriginOffset)));
@@ -899,8 +899,8 @@ namespace Syletix.Classes
 				{
 					if (packet.Scene.level.classmate.iQuad == iQuad)
 					{
-						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / packet.Scene.level.cube.map.iHeight) / 256) * 128;
+						float fOriginOffset = GameInfo.MAP_SIZE / 2;
+						float fSize = ((GameInfo.MAP_SIZE / packet.Scene.level.cube.map.iHeight) / 256) * 128;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.classmate.v2Position.Y - fOriginOffset), (packet.Scene.level.classmate.v2Position.X - fOriginOffset)));
@@ -918,8 +918,8 @@ namespace Syletix.Classes
 				{
 					if (packet.Scene.level.classmate.iQuad == iQuad)
 					{
-						float fOriginOffset = 384 / 2;
-						float fSize = ((384.0f / packet.Scene.level.cube.map.iHeight) / 256) * 128;
+						float fOriginOffset = GameInfo.MAP_SIZE / 2;
+						float fSize = ((GameInfo.MAP_SIZE / packet.Scene.level.cube.map.iHeight) / 256) * 128;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.classmate.v2Position.Y - fOriginOffset), (packet.Scene.level.classmate.v2Position.X - fOriginOffset)));
@@ -941,7 +941,7 @@ namespace Syletix.Classes
 				{
 					if (packet.Scene.level.spiders[i].iQuad == iQuad)
 					{
-						float fOriginOffset = 384 / 2;
+						float fOriginOffset = GameInfo.MAP_SIZE / 2;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.spiders[i].v2Position.Y - fOriginOffset), (packet.Scene.level.spiders[i].v2Position.X - fOriginOffset)));
@@ -973,7 +973,7 @@ namespace Syletix.Classes
 				{
 					if (packet.Scene.level.spiders[i].iQuad == iQuad)
 					{
-						float fOriginOffset = 384 / 2;
+						float fOriginOffset = GameInfo.MAP_SIZE / 2;
 
 						float fOldDistance;
 						float fRotationRadians = (float)(Math.Atan2((packet.Scene.level.spiders[i].v2Position.Y - fOriginOffset), (packet.Scene.level.spiders[i].v2Position.X - fOriginOffset)));

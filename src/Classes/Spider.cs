@@ -211,10 +211,10 @@ namespace Syletix.Classes
                 v2Position.X = 0;
                 bFloating = false;
             }
-            if (v2Position.X > 384)
+            if (v2Position.X > GameInfo.MAP_SIZE)
             {
                 fRotation += fRotateSpeed;
-                v2Position.X = 384;
+                v2Position.X = GameInfo.MAP_SIZE;
                 bFloating = false;
             }
             if (v2Position.Y < 0)
@@ -223,10 +223,10 @@ namespace Syletix.Classes
                 v2Position.Y = 0;
                 bFloating = false;
             }
-            if (v2Position.Y > 384)
+            if (v2Position.Y > GameInfo.MAP_SIZE)
             {
                 fRotation += fRotateSpeed;
-                v2Position.Y = 384;
+                v2Position.Y = GameInfo.MAP_SIZE;
                 bFloating = false;
             }
         }
@@ -334,46 +334,46 @@ namespace Syletix.Classes
                 if (iAltQuad > 3) { iAltQuad = 0; }
 
                 v2AltPosition = v2Position;
-                v2AltPosition.X -= 384;
+                v2AltPosition.X -= GameInfo.MAP_SIZE;
                 fAltRotation = 0;
             }
-            else if (v2Position.X < 38.4f)
+            else if (v2Position.X < fMapSizeDivByTen)
             {
                 iAltQuad = iQuad - 1;
                 if (iAltQuad < 0) { iAltQuad = 3; }
 
                 v2AltPosition = v2Position;
-                v2AltPosition.X += 384;
+                v2AltPosition.X += GameInfo.MAP_SIZE;
                 fAltRotation = 0;
             }
-            else if (v2Position.Y < 38.4f)
+            else if (v2Position.Y < fMapSizeDivByTen)
             {
                 iAltQuad = 4;
 
                 if (iQuad == 0)
                 {
                     v2AltPosition = v2Position;
-                    v2AltPosition.Y += 384;
+                    v2AltPosition.Y += GameInfo.MAP_SIZE;
                     fAltRotation = MathHelper.ToRadians(0);
                 }
                 else if (iQuad == 1)
                 {
                     v2AltPosition = v2Position;
-                    v2AltPosition.X = 384 + v2Position.Y;
-                    v2AltPosition.Y = 384 - v2Position.X;
+                    v2AltPosition.X = GameInfo.MAP_SIZE + v2Position.Y;
+                    v2AltPosition.Y = GameInfo.MAP_SIZE - v2Position.X;
                     fAltRotation = MathHelper.ToRadians(-90);
                 }
                 else if (iQuad == 2)
                 {
                     v2AltPosition = v2Position;
-                    v2AltPosition.X = 384 - v2Position.X;
-                    v2AltPosition.Y = -384 + (384 - v2Position.Y);
+                    v2AltPosition.X = GameInfo.MAP_SIZE - v2Position.X;
+                    v2AltPosition.Y = -GameInfo.MAP_SIZE + (GameInfo.MAP_SIZE - v2Position.Y);
                     fAltRotation = MathHelper.ToRadians(180);
                 }
                 else if (iQuad == 3)
                 {
                     v2AltPosition = v2Position;
-                    v2AltPosition.X = (-384) + (384 - v2Position.Y);
+                    v2AltPosition.X = (-GameInfo.MAP_SIZE) + (GameInfo.MAP_SIZE - v2Position.Y);
                     v2AltPosition.Y = v2Position.X;
                     fAltRotation = MathHelper.ToRadians(90);
                 }
