@@ -254,14 +254,14 @@ namespace Syletix.Classes
                  packet.Scene.level.cube.map.iMap[iQuad, iY, iX] == 2 || //Right Border
                  packet.Scene.level.cube.map.iMap[iQuad, iY, iX] == 5)   //Right Ladder
             {
-                int fX = (int)((Math.Round(v2LastGoodPosition.X)) / fMapSizeDivByTen);
-                int fY = (int)((Math.Round(v2LastGoodPosition.Y)) / fMapSizeDivByTen);
+                int iLastGoodX = (int)((Math.Round(v2LastGoodPosition.X)) / fMapSizeDivByTen);
+                int iLastGoodY = (int)((Math.Round(v2LastGoodPosition.Y)) / fMapSizeDivByTen);
 
-                if (fY > 9) fY = 9;
-                if (fX > 9) fX = 9;
+                if (iLastGoodY > 9) iLastGoodY = 9;
+                if (iLastGoodX > 9) iLastGoodX = 9;
 
-                if ((iX != fX)) v2Position.X = v2LastGoodPosition.X;
-                if ((iY != fY)) v2Position.Y = v2LastGoodPosition.Y;
+                if ((iX != iLastGoodX)) v2Position.X = v2LastGoodPosition.X;
+                if ((iY != iLastGoodY)) v2Position.Y = v2LastGoodPosition.Y;
                 CheckMapPosition(ref packet);
 
                 fRotation += fRotateSpeed;
