@@ -27,8 +27,8 @@ namespace Syletix
             Content.RootDirectory = "Content";
             graphics = new GraphicsDeviceManager(this);
             graphics.IsFullScreen = false;
-            graphics.PreferredBackBufferWidth = 800;
-            graphics.PreferredBackBufferHeight = 600;
+            graphics.PreferredBackBufferWidth = (int)GameInfo.SCREEN_WIDTH;
+            graphics.PreferredBackBufferHeight = (int)GameInfo.SCREEN_HEIGHT;
             graphics.PreferMultiSampling = false;
             IsMouseVisible = false;
 
@@ -49,7 +49,7 @@ namespace Syletix
                 UpdateGamePacket(ref gameTime);
                 CheckForExpiredScene();
 
-                dDelay = gameTime.TotalGameTime.TotalMilliseconds + (1000.0 / 60);
+                dDelay = gameTime.TotalGameTime.TotalMilliseconds + GameInfo.MS_PER_FRAME;
             }
 
             // Allows the game to exit

@@ -45,7 +45,7 @@ namespace Syletix
         public GameScene(ref GamePacket packet)
         {   this.t2dBlack = packet.Content.Load<Texture2D>("Textures//black");
 
-            r = new Rectangle(0, 0, 800, 600);
+            r = new Rectangle(0, 0, (int)GameInfo.SCREEN_WIDTH, (int)GameInfo.SCREEN_HEIGHT);
         }
 
         public void Initialize(ref GamePacket packet, SceneType type, string sFile)
@@ -1573,15 +1573,15 @@ namespace Syletix
         }
 
         private void FadingOutToNewGame(ref GamePacket packet)
-        {   this.menu.sOptions = new string[36];
-            this.menu.sScoreColumnTwo = new string[36];
-            this.menu.sScoreColumnThree = new string[36];
+        {   this.menu.sOptions = new string[GameInfo.STORY_LEVELS];
+            this.menu.sScoreColumnTwo = new string[GameInfo.STORY_LEVELS];
+            this.menu.sScoreColumnThree = new string[GameInfo.STORY_LEVELS];
 
-            this.menu.v2OptionPosition = new Vector2[36];
-            this.menu.v2ScoreColumnTwoPosition = new Vector2[36];
-            this.menu.v2ScoreColumnThreePosition = new Vector2[36];
+            this.menu.v2OptionPosition = new Vector2[GameInfo.STORY_LEVELS];
+            this.menu.v2ScoreColumnTwoPosition = new Vector2[GameInfo.STORY_LEVELS];
+            this.menu.v2ScoreColumnThreePosition = new Vector2[GameInfo.STORY_LEVELS];
 
-            for (uint i = 0; i < 36; ++i)
+            for (uint i = 0; i < GameInfo.STORY_LEVELS; ++i)
             {   this.menu.sOptions[i] = packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_LEVEL] + " " + (i + 1);
 
                 if (packet.GameData.data.iLevelsUnlocked > i)
@@ -1629,7 +1629,7 @@ namespace Syletix
         private void FadingOutToHighScores(ref GamePacket packet)
         {   // total up high score
             this.menu.fHighScore = 0;
-            for (uint i = 0; i < 100; ++i)
+            for (uint i = 0; i < GameInfo.MAX_LEVELS; ++i)
             {   this.menu.fHighScore += (packet.GameData.data.fTimeScore[i] + packet.GameData.data.fTurnScore[i]);
             }
 
@@ -1870,7 +1870,7 @@ namespace Syletix
                 this.menu.effect.Begin(SaveStateMode.SaveState);
 
                 this.menu.effect.Techniques[0].Passes[0].Begin();
-                packet.SpriteBatch.Draw(this.menu.t2dBackground, new Rectangle(0, 0, 800, 600), Color.White);
+                packet.SpriteBatch.Draw(this.menu.t2dBackground, new Rectangle(0, 0, (int)GameInfo.SCREEN_WIDTH, (int)GameInfo.SCREEN_HEIGHT), Color.White);
                 packet.SpriteBatch.End();
                 this.menu.effect.Techniques[0].Passes[0].End();
 
@@ -1879,7 +1879,7 @@ namespace Syletix
 
             else
             {   packet.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
-                packet.SpriteBatch.Draw(this.menu.t2dBackground, new Rectangle(0, 0, 800, 600), Color.White);
+                packet.SpriteBatch.Draw(this.menu.t2dBackground, new Rectangle(0, 0, (int)GameInfo.SCREEN_WIDTH, (int)GameInfo.SCREEN_HEIGHT), Color.White);
                 packet.SpriteBatch.End();
             }
         }
@@ -2370,7 +2370,7 @@ namespace Syletix
                     {   case 0:
                         this.stats.bFinished = true;
                         this.state = SceneState.FADING_OUT;
-                        if (System.Convert.ToUInt16(this.sNextFile) < 36)
+                        if (System.Convert.ToUInt16(this.sNextFile) < GameInfo.STORY_LEVELS)
                         {   this.nextType = SceneType.LEVEL;
                         }
 
@@ -2442,7 +2442,7 @@ namespace Syletix
             uint iNewLevel = Convert.ToUInt16(sNextFile);
 
             // save the new next level the player is clear to customarily select
-            if (packet.GameData.data.iLevelsUnlocked <= iNewLevel && iNewLevel < 36)
+            if (packet.GameData.data.iLevelsUnlocked <= iNewLevel && iNewLevel < GameInfo.STORY_LEVELS)
             {   packet.GameData.data.iLevelsUnlocked++;
             }
 
@@ -2846,7 +2846,7 @@ namespace Syletix
                     {   // load up those level titles
                         this.menu.sOptions = new string[txtIn.Count];
                         for (uint i = 0; i < txtIn.Count; ++i)
-                        {   this.menu.sOptions[i] = this.menu.sThread_Level + " " + (36 + i + 1);
+                        {   this.menu.sOptions[i] = this.menu.sThread_Level + " " + (GameInfo.STORY_LEVELS + i + 1);
                         }
 
                         this.menu.v2OptionPosition = new Vector2[txtIn.Count];

@@ -105,7 +105,7 @@ namespace Syletix.Classes
             v2Offset = new Vector2(TEXT_OFFSET, TEXT_OFFSET);
 
             t2dBlack = packet.Content.Load<Texture2D>("Textures//black");
-            rScreen = new Rectangle(0, 0, 800, 600);
+            rScreen = new Rectangle(0, 0, (int)GameInfo.SCREEN_WIDTH, (int)GameInfo.SCREEN_HEIGHT);
             
             clr = Color.White;
             clr.A = 192;

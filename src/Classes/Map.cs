@@ -198,7 +198,7 @@ namespace Syletix.Classes
 
 			try
 			{
-				if (iLevel >= 36)
+				if (iLevel >= GameInfo.STORY_LEVELS)
 					xml = new XmlTextReader(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "//MiviVia//Syletix Saint-Pierre Delacroix//level_" + iLevel + ".xml"); //Mod or sequel support w/o requiring content building or a re-install
 				else
 				{
