@@ -636,9 +636,9 @@ namespace Syletix
         }
 
         private void AccountRegistrationGetEmail(ref GamePacket packet)
-        {   uint iPeriodSpot;
+        {   uint iSpot;
             bool bSafeToProceed;
-            int iAtSpot = -1, iPeriodSpot2 = -1;
+            int iAtSpot = -1, iPeriodSpot = -1;
             bool bDuplicateAts = false;
 
             bSafeToProceed = true;
@@ -649,21 +649,21 @@ namespace Syletix
             }
 
             // verify remaining are sane
-            for (iPeriodSpot = 0; iPeriodSpot < this.menu.sOptions[1].Length; ++iPeriodSpot)
-            {   if (this.menu.sOptions[1].Substring((int)iPeriodSpot, 1) == "@")
+            for (iSpot = 0; iSpot < this.menu.sOptions[1].Length; ++iSpot)
+            {   if (this.menu.sOptions[1].Substring((int)iSpot, 1) == "@")
                 {   if (iAtSpot != -1)
                     {   bDuplicateAts = true;
                     }
 
-                    iAtSpot = (int)iPeriodSpot;
+                    iAtSpot = (int)iSpot;
                 }
 
-                if (this.menu.sOptions[1].Substring((int)iPeriodSpot, 1) == ".")
-                {   iPeriodSpot2 = (int)iPeriodSpot;
+                if (this.menu.sOptions[1].Substring((int)iSpot, 1) == ".")
+                {   iPeriodSpot = (int)iSpot;
                 }
             }
 
-            if (iAtSpot == -1 || iPeriodSpot2 == -1 || bDuplicateAts == true || iAtSpot > iPeriodSpot2)
+            if (iAtSpot == -1 || iPeriodSpot == -1 || bDuplicateAts == true || iAtSpot > iPeriodSpot)
             {   bSafeToProceed = false;
             }
 
