@@ -2976,6 +2976,10 @@ namespace Syletix
                 }
             }
 
+            catch (ThreadAbortException)
+            {   // the thread ends itself once the level is on its way: that is no failure
+            }
+
             catch
             {   // make sure execution can happen
                 lock (this)
