@@ -2791,6 +2791,8 @@ namespace Syletix
                 {   txtIn.Add(streamreader.ReadLine());
                 }
 
+                streamreader.Close();
+
                 // make sure execution can happen
                 lock (this)
                 {   this.menu.sOptions = txtIn.ToArray();
@@ -2838,6 +2840,8 @@ namespace Syletix
                 while (!streamreader.EndOfStream)
                 {   txtIn.Add(streamreader.ReadLine());
                 }
+
+                streamreader.Close();
 
                 // make sure execution can happen
                 lock (this)
@@ -2951,17 +2955,17 @@ namespace Syletix
                 {   txtIn.Add(streamreader.ReadLine());
                 }
 
-                // write contents to disk
-                StreamWriter sw;
-                sw = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "//MiviVia//Syletix Saint-Pierre Delacroix//level_" + (35 + iLevelID) + ".xml");
-                for (int i = 0; i < txtIn.Count; ++i)
-                {   sw.WriteLine(txtIn[i]);
-                }
-
-                sw.Close();
+                streamreader.Close();
 
                 if (txtIn[0] == "An error has occurred.")
                 {   throw new System.Exception();
+                }
+
+                // write contents to disk
+                using (StreamWriter sw = new StreamWriter(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "//MiviVia//Syletix Saint-Pierre Delacroix//level_" + (35 + iLevelID) + ".xml"))
+                {   for (int i = 0; i < txtIn.Count; ++i)
+                    {   sw.WriteLine(txtIn[i]);
+                    }
                 }
 
                 // make sure execution can happen
@@ -3060,6 +3064,8 @@ namespace Syletix
                 while (!streamreader.EndOfStream)
                 {   txtIn.Add(streamreader.ReadLine());
                 }
+
+                streamreader.Close();
 
                 // make sure execution can happen
                 lock (this)
@@ -3166,6 +3172,8 @@ namespace Syletix
                 while (!streamreader.EndOfStream)
                 {   txtIn.Add(streamreader.ReadLine());
                 }
+
+                streamreader.Close();
 
                 // make sure execution can happen
                 lock (this)
