@@ -108,7 +108,9 @@ namespace Syletix
                 break;
 
                 case SceneType.MENU:
-                DrawMenu(ref packet);
+                lock (this)
+                {   DrawMenu(ref packet);
+                }
                 break;
 
                 case SceneType.LEVEL:
