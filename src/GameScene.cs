@@ -1572,6 +1572,8 @@ namespace Syletix
             this.menu.iInputOrder[1] = 2;
             this.menu.iInputOrder[2] = -1;
             this.menu.iInputOrder[3] = -1;
+
+            this.menu.bNote = false;
         }
 
         private void FadingOutToNewGame(ref GamePacket packet)
@@ -1944,8 +1946,15 @@ namespace Syletix
         }
 
         private void DrawNoteOrCopyright(ref GamePacket packet)
-        {   packet.SpriteBatch.DrawString(this.menu.copyright, this.menu.sCopyright, this.menu.v2CopyrightPosition + this.menu.v2Offset, Color.Black);
-            packet.SpriteBatch.DrawString(this.menu.copyright, this.menu.sCopyright, this.menu.v2CopyrightPosition, Color.White);
+        {   if (this.menu.bNote)
+            {   packet.SpriteBatch.DrawString(this.menu.copyright, this.menu.sNote, this.menu.v2NotePosition + this.menu.v2Offset, Color.Black);
+                packet.SpriteBatch.DrawString(this.menu.copyright, this.menu.sNote, this.menu.v2NotePosition, Color.White);
+            }
+
+            else
+            {   packet.SpriteBatch.DrawString(this.menu.copyright, this.menu.sCopyright, this.menu.v2CopyrightPosition + this.menu.v2Offset, Color.Black);
+                packet.SpriteBatch.DrawString(this.menu.copyright, this.menu.sCopyright, this.menu.v2CopyrightPosition, Color.White);
+            }
         }
 
         /**    
