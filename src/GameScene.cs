@@ -1895,7 +1895,7 @@ namespace Syletix
 
                     if (this.menu.type == MenuType.NEW_GAME)
                     {   // the unlocked level marker might need to be highlighted
-                        if ((this.menu.type == MenuType.NEW_GAME && i == this.menu.iSelected && this.menu.state != MenuState.FADING_IN) || this.menu.sScoreColumnTwo[i] == "<LOCKED>")
+                        if ((this.menu.type == MenuType.NEW_GAME && i == this.menu.iSelected && this.menu.state != MenuState.FADING_IN) || this.menu.sScoreColumnTwo[i] == "<" + packet.LocalizedText.Strings[(int)GameString.NEW_GAME_MENU_LOCKED] + ">")
                         {   packet.SpriteBatch.DrawString(this.menu.font, this.menu.sScoreColumnTwo[i], this.menu.v2ScoreColumnTwoPosition[i] - new Vector2(0f, (this.menu.fMenuSpacing * this.menu.iScrollBegins)) + this.menu.v2Offset, this.menu.clrBlack, 0f, Vector2.Zero, new Vector2(1f, 1f), SpriteEffects.None, 1f);
                             packet.SpriteBatch.DrawString(this.menu.font, this.menu.sScoreColumnThree[i], this.menu.v2ScoreColumnThreePosition[i] - new Vector2(0f, (this.menu.fMenuSpacing * this.menu.iScrollBegins)) + this.menu.v2Offset, this.menu.clrBlack, 0f, Vector2.Zero, new Vector2(1f, 1f), SpriteEffects.None, 1f);
                         }
