@@ -16,6 +16,10 @@ namespace Syletix.Tests
             d.ToLevel(iLevel);
             d.Route(sRoute);
             Assert.True(d.Scene.level.bLevelSuccess);
+            // she fades out at the door by a tenth a frame, however many rooms are drawn beside hers
+            float fAlpha = d.Scene.level.player.fAlpha;
+            d.Frames(1);
+            Assert.Equal(fAlpha * 0.9f, d.Scene.level.player.fAlpha, 4);
             d.WaitFor(() => d.Scene.type == SceneType.STATS && d.Scene.stats.state == StatState.END_WAIT, 300);
         }
 

@@ -691,7 +691,7 @@ namespace Syletix.Classes
 
 			if (packet.Scene.level.player != null)
 			{
-				if (packet.Scene.level.bLevelSuccess)
+				if (packet.Scene.level.bLevelSuccess && packet.Scene.level.player.iQuad == i)
 				{
 					packet.Scene.level.player.fAlpha *= 0.9f;
 					packet.Scene.level.player.clr.R = packet.Scene.level.player.clr.G = packet.Scene.level.player.clr.B = (byte)(packet.Scene.level.player.fAlpha * 255);
