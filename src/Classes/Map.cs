@@ -985,6 +985,12 @@ namespace Syletix.Classes
 						packet.Scene.level.spiders[i].fRotation -= MathHelper.ToRadians(90);
 						packet.Scene.level.spiders[i].v2LastGoodPosition = packet.Scene.level.spiders[i].v2Position;
 
+						fRotationRadians = (float)(Math.Atan2((packet.Scene.level.spiders[i].v2AltPosition.Y - fOriginOffset), (packet.Scene.level.spiders[i].v2AltPosition.X - fOriginOffset)));
+						Vector2.Distance(ref packet.Scene.level.spiders[i].v2AltPosition, ref v2Origin, out fOldDistance);
+
+						packet.Scene.level.spiders[i].v2AltPosition.X = fOriginOffset + (float)(Math.Sin(fRotationRadians)) * fOldDistance;
+						packet.Scene.level.spiders[i].v2AltPosition.Y = fOriginOffset - (float)(Math.Cos(fRotationRadians)) * fOldDistance;
+
 						fRotationRadians = (float)(Math.Atan2((packet.Scene.level.spiders[i].v2DescendingOrigin.Y - fOriginOffset), (packet.Scene.level.spiders[i].v2DescendingOrigin.X - fOriginOffset)));
 						Vector2.Distance(ref packet.Scene.level.spiders[i].v2DescendingOrigin, ref v2Origin, out fOldDistance);
 
