@@ -399,7 +399,7 @@ namespace Syletix.Classes
 			}
 			catch
 			{
-				return;
+				throw;
 			}
 			finally
 			{
