@@ -1293,7 +1293,7 @@ namespace Syletix.Classes
             {
                 if (animSequence == AnimationSequence.JUMP)
                 {
-                    iCurrentFrame = iSequenceEnd[(int)AnimationSequence.STUNNED];
+                    iCurrentFrame = iSequenceEnd[(int)AnimationSequence.WALK];
                 }
                 else
                 {
